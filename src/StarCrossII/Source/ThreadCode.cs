@@ -1,0 +1,8 @@
+namespace StarCrossII
+{
+    class ThreadCode
+    {
+        public ThreadCode()
+        {}
+    }
+}

@@ -1,0 +1,91 @@
+using System;
+using System.Linq;
+
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Audio;
+using Microsoft.Xna.Framework.Content;
+using Microsoft.Xna.Framework.Graphics;
+using Microsoft.Xna.Framework.Input;
+using StarCross;
+using StarCrossII;
+
+using Microsoft.Xna.Framework.Storage;
+using System.IO;
+
+namespace TEA
+{
+    public class Sound_Handler
+    {
+        /// <summary>
+        /// save a sound object's bgm to its own file location/name
+        /// </summary>
+        /// <param name="sound">sound object</param>
+        /// <param name="slot">save to slot</param>
+        /// <param name="deviceManager">the device manager</param>
+        /// <param name="container">the container to save to</param>
+        public void Save(Sound sound, int slot, StorageDeviceManager deviceManager, ref StorageContainer container)
+        {
+            try
+            {
+                IAsyncResult asyncResult = StorageDevice.BeginShowSelector(Microsoft.Xna.Framework.PlayerIndex.One, null, null);
+                StorageDevice device = StorageDevice.EndShowSelector(asyncResult);
+                IAsyncResult deviceresult = device.BeginOpenContainer(Main.storagePath, null, null);
+
+                deviceresult.AsyncWaitHandle.WaitOne();
+                container = device.EndOpenContainer(deviceresult);
+                deviceresult.AsyncWaitHandle.Close();
+
+                string path = Path.Combine(container.DisplayName, "Data/SavedGames/");
+                container.CreateDirectory(path);
+
+                Stream stream = container.CreateFile(path + "Sounds_" + slot + ".tea");
+                StreamWriter Writer = new StreamWriter(stream);
+                Writer.WriteLine(sound.bgm.Name);
+                Writer.Close();
+
+                container.Dispose();
+            }
+            catch
+            {
+                container.Dispose();
+            }
+        }
+
+        /// <summary>
+        /// load a savefile from a sound object
+        /// </summary>
+        /// <param name="sound">sound class</param>
+        /// <param name="slot">load from slot</param>
+        /// <param name="deviceManager">the device manager</param>
+        /// <param name="container">the container to save to</param>
+        public void Load(Sound sound, int slot, StorageDeviceManager deviceManager, ref StorageContainer container)
+        {
+            try
+            {
+                IAsyncResult asyncResult = StorageDevice.BeginShowSelector(Microsoft.Xna.Framework.PlayerIndex.One, null, null);
+                StorageDevice device = StorageDevice.EndShowSelector(asyncResult);
+                IAsyncResult deviceresult = device.BeginOpenContainer(Main.storagePath, null, null);
+
+                deviceresult.AsyncWaitHandle.WaitOne();
+                container = device.EndOpenContainer(deviceresult);
+                deviceresult.AsyncWaitHandle.Close();
+
+                string path = Path.Combine(container.DisplayName, "Data/SavedGames/");
+                container.CreateDirectory(path);
+
+                Stream stream = container.OpenFile(path + "Sounds_" + slot + ".tea", FileMode.OpenOrCreate);
+                StreamReader reader = new StreamReader(stream);
+                string result = reader.ReadLine();
+                reader.Close();
+
+                container.Dispose();
+
+                sound.PlayMusic(result);
+            }
+            catch
+            {                
+                container.Dispose();
+            }
+        }
+    }
+}
