@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.Content;
-using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Media;
@@ -10,7 +9,6 @@ using Microsoft.Xna.Framework.Storage;
 using TEA;
 using StarCross;
 using AdventureRpg;
-using StarCrossII.Code_Files.Handlers;
 
 namespace StarCrossII {
     /// <summary>

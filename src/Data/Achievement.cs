@@ -2,8 +2,6 @@ using System;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
-using TextureAtlases;
-using XNAnimation;
 using ArcLancer;
 using System.IO;
 using TEA;

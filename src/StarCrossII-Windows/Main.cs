@@ -6,7 +6,6 @@ using System.Linq;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.Content;
-using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Media;
@@ -15,11 +14,9 @@ using Microsoft.Xna.Framework.Storage;
 using StarCross;
 using AdventureRpg;
 using SpaceAdventure;
-using LancerMiniGame;
 using ArcLancer;
 using TEA;
 using Intelligence;
-using VisualDesigner;
 using BloomPostprocess;
 
 namespace StarCrossII

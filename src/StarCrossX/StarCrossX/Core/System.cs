@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using LancerMiniGame;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Storage;
