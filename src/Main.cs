@@ -75,7 +75,6 @@ namespace StarCrossII {
         public IconHandler iconHandler = new IconHandler();
 
         ContentManager map_content, player_content, battle_content, missionContent, world_content, videoContent, battleMap_content, transitionContent;
-        public enum CurrentState { Title, Village, Battle, Story, Game_Over, Credits, Movie, Options, Load_Failed, Map, World_Map, Loading, MiniGame };
         public CurrentState currentState, oldState;
 
         public bool movieStopped = false;

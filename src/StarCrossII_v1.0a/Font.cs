@@ -38,7 +38,7 @@ namespace SpaceAdventure
           Vector2 pos, Color whatever, bool useColor) {
 
             batch.DrawString(font, input, pos + new Vector2(2, 2), new
-                Color(0, 0, 0, whatever.A));
+                Color(0, 0, 0, (int)whatever.A));
             batch.DrawString(font, input, pos, whatever);
         }
 

@@ -112,7 +112,7 @@ namespace TEA
 			SaveFile[] files,
 			ref Rectangle screen,
 			ref StorageContainer container,
-			StarCrossII.System system,
+			SpaceAdventure.System system,
 			SpaceAdventure.SpaceShip miniGameSpaceShip)
 		{
 			//Capture our current keyboard and gamepad states

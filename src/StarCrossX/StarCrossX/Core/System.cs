@@ -8,7 +8,7 @@ using System.IO;
 using Microsoft.Xna.Framework.Input;
 using StarCross;
 
-namespace StarCrossII
+namespace SpaceAdventure
 {
     public class System
     {
@@ -88,7 +88,7 @@ namespace StarCrossII
                 }
                 missionnames = missionnames.Remove(missionnames.Length - 1, 1);
                 Writer.WriteLine(missionnames);
-                Writer.WriteLine(SpaceShip.currentDifficulty);
+                Writer.WriteLine(global::System.Globalization.CultureInfo.InvariantCulture.TextInfo.ToTitleCase(SpaceShip.currentDifficulty.ToString()));
                 Writer.WriteLine(SpaceShip.difficulty);
                 Writer.WriteLine(SpaceShip.screenSize.X);
                 Writer.WriteLine(SpaceShip.screenSize.Y);

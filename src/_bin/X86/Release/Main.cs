@@ -82,7 +82,7 @@ namespace StarCrossII
             keyboardState = Keyboard.GetState();
             gamePadState = GamePad.GetState(pIndex);
 
-            if (currentState != CurrentState.Prebranding)
+            if (currentState != CurrentState.Start)
             { gamePadState = GamePad.GetState(pIndex); }
 
             if (keyboardState.IsKeyDown(Keys.F1))
@@ -99,7 +99,7 @@ namespace StarCrossII
 
             #region title check
 
-            if (currentState == CurrentState.Prebranding)
+            if (currentState == CurrentState.Start)
             {
                 if (Keyboard.GetState().IsKeyDown(Keys.Space) ||
                     GamePad.GetState(PlayerIndex.One).Buttons.Start == ButtonState.Pressed ||
@@ -2275,13 +2275,13 @@ namespace StarCrossII
 
                 if (keyboardState.IsKeyDown(Keys.Back) || gamePadState.IsButtonDown(Buttons.B))
                 {
-                    if (menu.current_state == AdventureRpg.Menu.CurrentState.InRoot && menu.timer == 0)
+                    if (menu.current_state == TEA.Menu.MenuState.Hub && menu.timer == 0)
                     { currentState = CurrentState.Explore; }
                 }
 
                 if (keyboardState.IsKeyDown(Keys.Enter) || gamePadState.IsButtonDown(Buttons.A))
                 {
-                    if (menu.current_state == AdventureRpg.Menu.CurrentState.InRoot && menu.timer == 0)
+                    if (menu.current_state == TEA.Menu.MenuState.Hub && menu.timer == 0)
                     {
                         if (menu.pos[0].Y == 10)
                         { currentState = CurrentState.Explore; }
