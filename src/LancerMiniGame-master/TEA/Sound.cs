@@ -24,8 +24,8 @@ namespace TEA
         {
             audio_engine = new AudioEngine("Content\\Audio\\Music_Archive.xgs");
             sound_bank = new SoundBank(audio_engine, "Content\\Audio\\Sound.xsb");
-            bgmusic = new WaveBank(audio_engine, "Content\\Audio\\BGM.xwb", 0, 2);
-            soundfx = new WaveBank(audio_engine, "Content\\Audio\\SFX.xwb", 0, 2);
+            bgmusic = new WaveBank(audio_engine, "Content\\Audio\\BGM.xwb");
+            soundfx = new WaveBank(audio_engine, "Content\\Audio\\SFX.xwb");
 
             sfx = new List<Cue>();
         }

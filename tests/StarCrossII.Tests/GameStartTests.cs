@@ -1,0 +1,24 @@
+using Xunit;
+
+namespace StarCrossII.Tests
+{
+    public class GameStartTests
+    {
+        [Fact]
+        public void MainReachesItsStartScreenWithItsContentLoaded()
+        {
+            using (Main game = new Main())
+            {
+                game.RunOneFrame();
+                game.RunOneFrame();
+
+                Assert.Equal(Main.CurrentState.Start, game.currentState);
+                Assert.Equal("Celestial End", game.Window.Title);
+                Assert.Equal("Royce Kiegan", game.players[0].name);
+                Assert.NotNull(game.players[0].model);
+                Assert.Equal("Rising Blade", game.techs[0].name);
+                Assert.Equal(11, game.achievements.Count);
+            }
+        }
+    }
+}
