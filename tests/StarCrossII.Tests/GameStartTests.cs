@@ -2,23 +2,25 @@ using Xunit;
 
 namespace StarCrossII.Tests
 {
+    [Collection("Game")]
     public class GameStartTests
     {
+        readonly Main game;
+
+        public GameStartTests(GameFixture fixture)
+        {
+            game = fixture.Game;
+        }
+
         [Fact]
         public void MainReachesItsStartScreenWithItsContentLoaded()
         {
-            using (Main game = new Main())
-            {
-                game.RunOneFrame();
-                game.RunOneFrame();
-
-                Assert.Equal(Main.CurrentState.Start, game.currentState);
-                Assert.Equal("Celestial End", game.Window.Title);
-                Assert.Equal("Royce Kiegan", game.players[0].name);
-                Assert.NotNull(game.players[0].model);
-                Assert.Equal("Rising Blade", game.techs[0].name);
-                Assert.Equal(11, game.achievements.Count);
-            }
+            Assert.Equal(Main.CurrentState.Start, game.currentState);
+            Assert.Equal("Celestial End", game.Window.Title);
+            Assert.Equal("Royce Kiegan", game.players[0].name);
+            Assert.NotNull(game.players[0].model);
+            Assert.Equal("Rising Blade", game.techs[0].name);
+            Assert.Equal(11, game.achievements.Count);
         }
     }
 }

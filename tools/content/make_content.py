@@ -58,11 +58,11 @@ textures = {}
 
 def texture(path, size=(64, 64), colour=(90, 90, 110, 255)):
     if path:
-        textures[path] = (size, colour)
+        textures.setdefault(path, (size, colour))
 
 
 def make_textures():
-    for name in ['Title', 'Menu', 'MessageWindow', 'Sun', 'Galaxy']:
+    for name in ['Title', 'Menu', 'Sun', 'Galaxy']:
         texture('System/Screens/' + name, SCREEN, (20, 24, 48, 255))
     texture('System/Screens/MessageWindow', (512, 128), (40, 40, 90, 255))
     for name in ['Royce', 'Kayla', 'Britz', 'Beckans', 'Rix', 'Higan', 'Vance', 'Raya', 'Filga']:

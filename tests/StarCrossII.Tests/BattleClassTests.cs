@@ -1,0 +1,77 @@
+using System.Collections.Generic;
+using StarCross;
+using TEA;
+using Xunit;
+
+namespace StarCrossII.Tests
+{
+    [Collection("Game")]
+    public class BattleClassTests
+    {
+        readonly Main game;
+
+        public BattleClassTests(GameFixture fixture)
+        {
+            game = fixture.Game;
+        }
+
+        [Fact]
+        public void AnEnemyIsReadFromItsDatabaseRow()
+        {
+            List<Enemy> enemies = new List<Enemy> { new Enemy("Ache Snake", new List<Enemy>(), game.GraphicsDevice) };
+            Enemy bat = new Enemy("Pepper Bat", enemies, game.GraphicsDevice);
+
+            Assert.Equal(1, bat.party_slot);
+            Assert.Equal(35, bat.hp);
+            Assert.Equal(35, bat.max_hp);
+            Assert.Equal(0.5f, bat.fire);
+            Assert.True(bat.flying);
+            Assert.False(bat.beast);
+            Assert.Equal("Pepper Seed", bat.reward_item);
+            Assert.Equal(new[] { "attack", "Pepper Breath" }, bat.moves);
+            Assert.Equal("Pepper Breath", Assert.Single(bat.skills).name);
+        }
+
+        [Fact]
+        public void AnEnemysFireSkillIsHalvedByAPlayersFireResistance()
+        {
+            List<Enemy> enemies = new List<Enemy> { new Enemy("Pepper Bat", new List<Enemy>(), game.GraphicsDevice) };
+            List<Player> players = new List<Player>();
+            players.Add(new Player("Royce Kiegan", players));
+            Sound sound = new Sound();
+
+            // (8 bonus + 9 s-attack) - 6 s-defense = 11, spread by up to a tenth
+            enemies[0].skills[0].Use(0, 0, 0, ref players, ref enemies, null, sound);
+            Assert.InRange(120 - players[0].hp, 10, 12);
+
+            players[0].hp = 120;
+            players[0].supportFireRes = 0.5f;
+            enemies[0].skills[0].Use(0, 0, 0, ref players, ref enemies, null, sound);
+            Assert.Equal(115, players[0].hp);
+            Assert.Equal(4, enemies[0].mp);
+        }
+
+        [Fact]
+        public void AStatusLendsItsModifiersUntilItsTurnsWearOff()
+        {
+            List<Player> players = new List<Player>();
+            players.Add(new Player("Royce Kiegan", players));
+            List<Enemy> enemies = new List<Enemy>();
+            players[0].statuses.Add(new StatusEffect("Power"));
+            players[0].InflictStatus(0, "Power", ref players[0].statuses, 100);
+
+            players[0].UpdateStats();
+            Assert.Equal(0.5f, players[0].portionAttack);
+
+            Battle battle = new Battle();
+            for (int turn = 0; turn < 3; turn++)
+                battle.TakeAwayStatus(0, ref players, ref enemies);
+            Assert.True(players[0].statuses[0].isInUse);
+            battle.TakeAwayStatus(0, ref players, ref enemies);
+            Assert.False(players[0].statuses[0].isInUse);
+
+            players[0].UpdateStats();
+            Assert.Equal(0f, players[0].portionAttack);
+        }
+    }
+}

@@ -1,0 +1,29 @@
+using System;
+using Xunit;
+
+namespace StarCrossII.Tests
+{
+    /// <summary>
+    /// One game, started for two frames, for the tests that need its window, graphics device or sound.
+    /// </summary>
+    public sealed class GameFixture : IDisposable
+    {
+        public readonly Main Game = new Main();
+
+        public GameFixture()
+        {
+            Game.RunOneFrame();
+            Game.RunOneFrame();
+        }
+
+        public void Dispose()
+        {
+            Game.Dispose();
+        }
+    }
+
+    [CollectionDefinition("Game")]
+    public class GameCollection : ICollectionFixture<GameFixture>
+    {
+    }
+}
