@@ -9,11 +9,13 @@ namespace StarCrossII.Tests
     public sealed class GameFixture : IDisposable
     {
         public readonly Main Game = new Main();
+        public readonly Main.CurrentState StartState;
 
         public GameFixture()
         {
             Game.RunOneFrame();
             Game.RunOneFrame();
+            StartState = Game.currentState;
         }
 
         public void Dispose()
