@@ -22,7 +22,7 @@ namespace StarCrossII.Tests
             Assert.Equal("Royce Kiegan", game.players[0].name);
             Assert.NotNull(game.players[0].model);
             Assert.Equal("Rising Blade", game.techs[0].name);
-            Assert.Equal(11, game.achievements.Count);
+            Assert.Equal(24, game.achievements.Count);
         }
     }
 }
