@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.Reflection;
 using Microsoft.Xna.Framework.Input;
 
@@ -31,13 +32,20 @@ namespace StarCrossII.Tests
                 game.RunOneFrame();
         }
 
-        /// <summary>Holds a key for one frame, then lets it go and waits out the game's key delays.</summary>
-        public static void Press(this Main game, Keys key, int framesAfter = 25)
+        /// <summary>Waits out the game's key delays, then holds a key for one frame.</summary>
+        public static void Press(this Main game, Keys key)
         {
+            game.Wait(450);
             keys.Add(key);
             game.RunOneFrame();
             keys.Remove(key);
-            for (int frame = 0; frame < framesAfter; frame++)
+            game.RunOneFrame();
+        }
+
+        public static void Wait(this Main game, int milliseconds)
+        {
+            Stopwatch clock = Stopwatch.StartNew();
+            while (clock.ElapsedMilliseconds < milliseconds)
                 game.RunOneFrame();
         }
 

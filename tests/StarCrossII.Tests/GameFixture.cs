@@ -13,6 +13,9 @@ namespace StarCrossII.Tests
 
         public GameFixture()
         {
+            // Frames as fast as they come: the game's timers still count real milliseconds.
+            Game.IsFixedTimeStep = false;
+            Game.InactiveSleepTime = TimeSpan.Zero;
             Game.RunOneFrame();
             Game.RunOneFrame();
             StartState = Game.currentState;

@@ -347,6 +347,20 @@ namespace StarCrossII
 
             #endregion
 
+            #region game over
+
+            if ((currentState == CurrentState.GameOver || currentState == CurrentState.Finish) &&
+                (keyboardState.IsKeyDown(Keys.Escape) || gamePadState.IsButtonDown(Buttons.Back)))
+            {
+                currentState = CurrentState.Title;
+                title.titlestate = TEA.Title.TitleState.Main;
+                title.timer = 300;
+                LoadContent();
+                sound.PlayMusic("Opening");
+            }
+
+            #endregion
+
             #region explore
 
             if (currentState == CurrentState.Explore)
