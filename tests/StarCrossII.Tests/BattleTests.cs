@@ -19,6 +19,7 @@ namespace StarCrossII.Tests
 
         Battle StartBattle(bool nonEscapable, bool fatal)
         {
+            game.enemies.Clear();
             game.LoadMap("CenturyStation_BattleSimulator", false);
             game.SetPlayer(new Vector3(160, 0, 112));
             game.SetField("scene", new Scene());
