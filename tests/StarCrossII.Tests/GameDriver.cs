@@ -33,9 +33,9 @@ namespace StarCrossII.Tests
         }
 
         /// <summary>Waits out the game's key delays, then holds a key for one frame.</summary>
-        public static void Press(this Main game, Keys key)
+        public static void Press(this Main game, Keys key, int wait = 450)
         {
-            game.Wait(450);
+            game.Wait(wait);
             keys.Add(key);
             game.RunOneFrame();
             keys.Remove(key);
