@@ -10,8 +10,44 @@ namespace StarCrossII.Tests
     [Collection("Game")]
     public class SpaceSimulatorTests
     {
+        readonly Main game;
+
         public SpaceSimulatorTests(GameFixture fixture)
         {
+            game = fixture.Game;
+        }
+
+        [Fact]
+        public void TheOperatorsChoiceStartsTheSimulatorAndClearingItsMissionSetsTheStorySwitch()
+        {
+            game.enemies.Clear();
+            game.LoadMap("CenturyStation_SpaceSimulator", false);
+            Vector3 pos = new Vector3(176, 0, 80);
+            game.SetPlayer(pos);
+            game.players[0].box_event = new BoundingBox(pos - new Vector3(20, 0, 20), pos + new Vector3(20, 20, 20));
+            game.SetField("scene", new TEA.Scene());
+            game.Field<TEA.Sound>("sound").PlayMusic("In Orbit");
+            game.event_handle[5] = 0;
+            game.currentState = Main.CurrentState.Explore;
+
+            game.Hold(Microsoft.Xna.Framework.Input.Keys.Enter, () => game.currentState == Main.CurrentState.Mission);
+            Assert.Equal(Main.CurrentState.Mission, game.currentState);
+            SpaceShip ship = game.Field<SpaceShip>("miniGameSpaceShip");
+            ship.missions[0].isVr = false;
+            ship.menu.currentState = m_Menu.CurrentState.isInMainMenu;
+            ship.menu.layer = 0;
+            ship.menu.pos[0].Y = 0;
+
+            game.Press(Microsoft.Xna.Framework.Input.Keys.Enter);
+            game.Press(Microsoft.Xna.Framework.Input.Keys.Enter);
+            game.RunUntil(() => ship.currentState == SpaceShip.CurrentState.isInGame);
+            Assert.True(ship.missions[0].isVr);
+            game.Press(Microsoft.Xna.Framework.Input.Keys.Back);
+            game.Press(Microsoft.Xna.Framework.Input.Keys.Back);
+
+            Assert.Equal(Main.CurrentState.Explore, game.currentState);
+            Assert.Equal(1, game.event_handle[5]);
+            Assert.Equal("In Orbit", game.Field<TEA.Sound>("sound").bgm.Name);
         }
 
         [Fact]
