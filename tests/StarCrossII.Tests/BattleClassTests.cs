@@ -30,6 +30,8 @@ namespace StarCrossII.Tests
             Assert.Equal("Pepper Seed", bat.reward_item);
             Assert.Equal(new[] { "attack", "Pepper Breath" }, bat.moves);
             Assert.Equal("Pepper Breath", Assert.Single(bat.skills).name);
+            Assert.True(bat.skills[0].for_battle);
+            Assert.False(bat.skills[0].areaEffect);
         }
 
         [Fact]

@@ -201,7 +201,7 @@ namespace TEA
             this.sp_consumption = int.Parse(src[7], System.Globalization.CultureInfo.InvariantCulture);
             this.for_battle = bool.Parse(src[9]);
             this.for_menu = bool.Parse(src[8]);
-            this.areaEffect = bool.Parse(src[9]);
+            this.areaEffect = bool.Parse(src[10]);
             this.element = src[11];
             this.fire = bool.Parse(src[12]);
             this.water = bool.Parse(src[13]);
