@@ -19,12 +19,7 @@ namespace StarCrossII.Tests
 
         Battle StartBattle(bool nonEscapable, bool fatal)
         {
-            game.enemies.Clear();
-            game.LoadMap("CenturyStation_BattleSimulator", false);
-            game.SetPlayer(new Vector3(160, 0, 112));
-            game.SetField("scene", new Scene());
-            game.Field<Sound>("sound").PlayMusic("In Orbit");
-            game.currentState = Main.CurrentState.Explore;
+            game.Explore("CenturyStation_BattleSimulator", new Vector3(160, 0, 112));
             game.LoadBattle(nonEscapable, "", "", fatal);
             game.RunUntil(() => game.currentState == Main.CurrentState.Battle && game.enemies.Count > 0);
             return game.Field<Battle>("battle");

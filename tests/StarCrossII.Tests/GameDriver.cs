@@ -2,7 +2,9 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.Reflection;
+using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Input;
+using TEA;
 
 namespace StarCrossII.Tests
 {
@@ -23,6 +25,21 @@ namespace StarCrossII.Tests
         public static void SetField(this Main game, string name, object value)
         {
             typeof(Main).GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).SetValue(game, value);
+        }
+
+        /// <summary>
+        /// Puts the party on a map, exploring, as a warp leaves it: no scene on, no battle left,
+        /// the station's music playing and the party's event box where it stands.
+        /// </summary>
+        public static void Explore(this Main game, string map, Vector3 pos)
+        {
+            game.enemies.Clear();
+            game.LoadMap(map, false);
+            game.SetPlayer(pos);
+            game.players[0].box_event = new BoundingBox(pos - new Vector3(20, 0, 20), pos + new Vector3(20, 20, 20));
+            game.SetField("scene", new Scene());
+            game.Field<Sound>("sound").PlayMusic("In Orbit");
+            game.currentState = Main.CurrentState.Explore;
         }
 
         /// <summary>Runs frames until the condition holds, at most the given number.</summary>

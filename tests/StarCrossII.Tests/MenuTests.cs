@@ -19,13 +19,7 @@ namespace StarCrossII.Tests
 
         void OpenMenu(string map, Vector3 pos)
         {
-            game.enemies.Clear();
-            game.LoadMap(map, false);
-            game.SetPlayer(pos);
-            game.players[0].box_event = new BoundingBox(pos - new Vector3(20, 0, 20), pos + new Vector3(20, 20, 20));
-            game.SetField("scene", new Scene());
-            game.Field<Sound>("sound").PlayMusic("In Orbit");
-            game.currentState = Main.CurrentState.Explore;
+            game.Explore(map, pos);
             game.Press(Keys.M);
             Assert.Equal(Main.CurrentState.Menu, game.currentState);
             Assert.Equal(Menu.MenuState.Hub, menu.current_state);

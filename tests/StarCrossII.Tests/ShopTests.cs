@@ -20,10 +20,7 @@ namespace StarCrossII.Tests
         [Fact]
         public void TheGeneralStoreSellsForCreditsRefusesWhatTheyDoNotReachAndBuysBack()
         {
-            game.LoadMap("CenturyStation_GeneralStore", false);
-            game.SetPlayer(new Vector3(176, 0, 76));
-            game.SetField("scene", new Scene());
-            game.currentState = Main.CurrentState.Explore;
+            game.Explore("CenturyStation_GeneralStore", new Vector3(176, 0, 76));
             Menu menu = game.Field<Menu>("menu");
             menu.gold = 500;
             Item potion = game.items.Find(i => i.name == "Potion");

@@ -20,15 +20,8 @@ namespace StarCrossII.Tests
         [Fact]
         public void TheOperatorsChoiceStartsTheSimulatorAndClearingItsMissionSetsTheStorySwitch()
         {
-            game.enemies.Clear();
-            game.LoadMap("CenturyStation_SpaceSimulator", false);
-            Vector3 pos = new Vector3(176, 0, 80);
-            game.SetPlayer(pos);
-            game.players[0].box_event = new BoundingBox(pos - new Vector3(20, 0, 20), pos + new Vector3(20, 20, 20));
-            game.SetField("scene", new TEA.Scene());
-            game.Field<TEA.Sound>("sound").PlayMusic("In Orbit");
+            game.Explore("CenturyStation_SpaceSimulator", new Vector3(176, 0, 80));
             game.event_handle[5] = 0;
-            game.currentState = Main.CurrentState.Explore;
 
             game.Hold(Microsoft.Xna.Framework.Input.Keys.Enter, () => game.currentState == Main.CurrentState.Mission);
             Assert.Equal(Main.CurrentState.Mission, game.currentState);

@@ -17,19 +17,10 @@ namespace StarCrossII.Tests
             game = fixture.Game;
         }
 
-        void Explore(string map, Vector3 pos)
-        {
-            game.LoadMap(map, false);
-            game.SetPlayer(pos);
-            game.SetField("scene", new Scene());
-            game.Field<Sound>("sound").PlayMusic("In Orbit");
-            game.currentState = Main.CurrentState.Explore;
-        }
-
         [Fact]
         public void TravellingFromTheWorldMapGoesToTheChosenLocationsMapAndPlace()
         {
-            Explore("CenturyStation_Hangar", new Vector3(336, 0, 300));
+            game.Explore("CenturyStation_Hangar", new Vector3(336, 0, 300));
             game.LoadWorldMap("Galaxy");
             Assert.Equal(Main.CurrentState.WorldMap, game.currentState);
 
@@ -47,7 +38,7 @@ namespace StarCrossII.Tests
         [Fact]
         public void BackOnTheWorldMapStaysWhereThePartyIs()
         {
-            Explore("CenturyStation_Hangar", new Vector3(336, 0, 300));
+            game.Explore("CenturyStation_Hangar", new Vector3(336, 0, 300));
             game.LoadWorldMap("Galaxy");
 
             game.Press(Keys.Back);
