@@ -20,6 +20,9 @@ namespace StarCrossII.Tests
         Battle StartBattle(bool nonEscapable, bool fatal)
         {
             game.Explore("CenturyStation_BattleSimulator", new Vector3(160, 0, 112));
+            // Enough health that the enemies' turns while a test plays cannot knock the party out
+            game.players[0].max_hp = game.players[0].hp = 5000;
+            game.players[0].bad_status = "";
             game.LoadBattle(nonEscapable, "", "", fatal);
             game.RunUntil(() => game.currentState == Main.CurrentState.Battle && game.enemies.Count > 0);
             return game.Field<Battle>("battle");
