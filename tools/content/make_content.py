@@ -13,7 +13,6 @@ The names come from the code's constant paths below and from the Database and ma
 rows and maps get their placeholders by running this again. The fonts are made by make_fonts.sh.
 """
 import os
-import re
 import struct
 import zlib
 
