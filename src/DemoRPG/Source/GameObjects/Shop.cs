@@ -310,9 +310,9 @@ namespace TEA
                 if (this.current_state == Shop.GameState.Selling)
                 {
                     font.Draw(batch, font.medium, "SELL", new Vector2(64, 64));
+                    main_items = main_items.FindAll(i1 => i1.quantity > 0 && !(i1.key_item));
                     if (main_items.Count > 0 && pos.Y < main_items.Count)
                         font.Draw(batch, font.medium, main_items[(int)pos.Y].description == null ? "" : main_items[(int)pos.Y].description, new Vector2(128, 64));
-                    main_items = main_items.FindAll(i1 => i1.quantity > 0 && !(i1.key_item));
                     for (x = 11 * page_indicator; x <= 11 * page_indicator + 10; x++)
                     {
                         if (x < main_items.Count)
