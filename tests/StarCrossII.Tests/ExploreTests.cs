@@ -1,5 +1,6 @@
 using System.Reflection;
 using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Input;
 using TEA;
 using Xunit;
 
@@ -27,7 +28,7 @@ namespace StarCrossII.Tests
             Assert.Equal(new Vector3(48, 0, 48), bed.pos);
             Assert.Equal(new Vector3(16, 12, 24), bed.bounding_box_size);
             Npc door = room.npcs.Find(n => n.name == "Door CenturyStation_Halls_OutsideKiegansRoom");
-            Assert.Equal(new Vector3(304, 0, 80), door.pos);
+            Assert.Equal(new Vector3(208, 0, 144), door.pos);
             Assert.True(door.activate_on_intersect);
             Assert.Equal(2, room.npcs.Count);
         }
@@ -35,9 +36,7 @@ namespace StarCrossII.Tests
         [Fact]
         public void WalkingIntoAWarpLoadsItsMapWithThePlayerWhereMainSays()
         {
-            game.LoadMap("KiegansRoom", false);
-            game.SetPlayer(new Vector3(280, 0, 80));
-            game.currentState = Main.CurrentState.Explore;
+            game.Explore("KiegansRoom", new Vector3(208, 0, 112));
 
             for (int frame = 0; frame < 600 && CurrentMap().name != "CenturyStation_Halls"; frame++)
                 game.RunOneFrame();
@@ -48,6 +47,26 @@ namespace StarCrossII.Tests
             Assert.Equal(Main.CurrentState.Explore, game.currentState);
             Assert.Equal(800, game.players[0].pos.X, 0);
             Assert.Equal(233, game.players[0].pos.Z, 0);
+        }
+
+        [Fact]
+        public void ADoorNotYetOpenToThePlayerStepsHimBackOutOfIt()
+        {
+            game.Explore("CenturyStation_GuardRoom", new Vector3(80, 0, 208));
+            game.players[0].rotation = Quaternion.Identity;
+            game.event_handle[2] = 0;
+            Npc door = CurrentMap().npcs.Find(n => n.name == "Door CenturyStation_Lobby_East");
+
+            game.Hold(Keys.A, () => game.Field<Scene>("scene").handle == "Other Things To Do");
+            for (int i = 0; i < 4 && game.Field<Scene>("scene").header[game.Field<Scene>("scene").phase] != "MovePlayer"; i++)
+                game.Press(Keys.Enter);
+            game.RunUntil(() => !game.Field<Scene>("scene").on);
+
+            Vector3 pos = game.players[0].pos;
+            Assert.False(new BoundingBox(pos - new Vector3(20, 0, 20), pos + new Vector3(20, 20, 20)).Intersects(door.box_collision));
+            // and stands there, not drawn back in by the pace he came with
+            game.Wait(500);
+            Assert.Equal(pos.X, game.players[0].pos.X);
         }
 
         Map CurrentMap()

@@ -575,6 +575,7 @@ namespace StarCrossII
         {
             if (scene.on && scene.header[scene.phase] == "MovePlayer")
             {
+                velocity = Vector3.Zero; // the scene walks the player, who stands when it ends
                 if (this.movement_interval < 32)
                 {
                     if (scene.text_2[scene.phase][movement_slot] == 'N')
