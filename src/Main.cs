@@ -239,6 +239,7 @@ namespace StarCrossII {
             miniGameSpaceShip.LoadContent(Content);
 
             miniGameSystem = new SpaceAdventure.System();
+            miniGameSpaceShip.system = miniGameSystem;
         }
 
         /// <summary>

@@ -1,4 +1,6 @@
 using System.Collections.Generic;
+using System.IO;
+using System.Linq;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.Graphics;
@@ -31,6 +33,8 @@ namespace SpaceAdventure
         public List<m_Ship> m_Ships = new List<m_Ship>();
         public List<m_Ship> storem_Ships = new List<m_Ship>();
         public List<m_Mail> mails = new List<m_Mail>();
+        // The save system that keeps the simulator's credits and chosen ship
+        public System system;
 
         // The mission being flown, the ship flying it and how far it has come
         public int mission;
@@ -46,12 +50,27 @@ namespace SpaceAdventure
             menu = new m_Menu();
         }
 
+        /// <summary>
+        /// Reads the missions, the mails and the ships from the Database: a ship
+        /// without a price starts in the hangar, the others are sold in the store.
+        /// </summary>
         public void Initialize()
         {
-            missions.Add(new m_Mission("Training Flight"));
-            m_Ships.Add(new m_Ship("Zip Stream"));
-            storem_Ships.Add(new m_Ship("Star Lancer"));
-            mails.Add(new m_Mail("Welcome"));
+            foreach (string name in Names("Mission"))
+                missions.Add(new m_Mission(name));
+            foreach (string name in Names("Ship"))
+            {
+                m_Ship s = new m_Ship(name);
+                (s.price == 0 ? m_Ships : storem_Ships).Add(s);
+            }
+            foreach (string name in Names("Mail"))
+                mails.Add(new m_Mail(name));
+        }
+
+        // The first column of a Database file's rows, below its header
+        static IEnumerable<string> Names(string file)
+        {
+            return File.ReadAllLines("Database/" + file + ".txt").Skip(1).Select(line => line.Split('\t')[0]);
         }
 
         public void LoadContent(ContentManager content)
@@ -78,6 +97,7 @@ namespace SpaceAdventure
                 {
                     sound.PlaySfx("decision");
                     missions[mission].isVr = true;
+                    system.credits += missions[mission].reward;
                     currentState = CurrentState.isInGame;
                     menu.timer = menu.clickDelay;
                 }
@@ -91,12 +111,12 @@ namespace SpaceAdventure
         }
 
         /// <summary>
-        /// Sets off on a mission in a ship of the hangar.
+        /// Sets off on a mission in the ship chosen in the hangar.
         /// </summary>
-        public void Fly(int mission, int ship)
+        public void Fly(int mission)
         {
             this.mission = mission;
-            this.ship = ship;
+            ship = m_Ships.FindIndex(s => s.name == system.selectedShip);
             distance = 0;
             currentState = CurrentState.isInMission;
         }

@@ -102,11 +102,18 @@ namespace SpaceAdventure
             if (layer == 1)
             {
                 if (currentState == CurrentState.isInMissions)
-                    ship.Fly(line, (int)pos[0].X);
+                    ship.Fly(line);
                 if (currentState == CurrentState.isInHangar)
-                    pos[0].X = line;
-                if (currentState == CurrentState.isInStore && !ship.m_Ships.Exists(s => s.name == ship.storem_Ships[line].name))
-                    ship.m_Ships.Add(new m_Ship(ship.storem_Ships[line].name));
+                    ship.system.selectedShip = ship.m_Ships[line].name;
+                if (currentState == CurrentState.isInStore)
+                {
+                    m_Ship sold = ship.storem_Ships[line];
+                    if (!ship.m_Ships.Exists(s => s.name == sold.name) && ship.system.credits >= sold.price)
+                    {
+                        ship.system.credits -= sold.price;
+                        ship.m_Ships.Add(new m_Ship(sold.name));
+                    }
+                }
                 return;
             }
 
@@ -141,10 +148,10 @@ namespace SpaceAdventure
                     DrawLine(batch, font, line++, mission.name + (mission.isVr ? " (cleared)" : ""));
             if (currentState == CurrentState.isInHangar)
                 foreach (m_Ship s in ship.m_Ships)
-                    DrawLine(batch, font, line++, s.name + (pos[0].X == line - 1 ? " (selected)" : ""));
+                    DrawLine(batch, font, line++, s.name + (s.name == ship.system.selectedShip ? " (selected)" : ""));
             if (currentState == CurrentState.isInStore)
                 foreach (m_Ship s in ship.storem_Ships)
-                    DrawLine(batch, font, line++, s.name + (ship.m_Ships.Exists(h => h.name == s.name) ? " (owned)" : ""));
+                    DrawLine(batch, font, line++, s.name + (ship.m_Ships.Exists(h => h.name == s.name) ? " (owned)" : " (" + s.price + " credits)"));
             if (currentState == CurrentState.isInMail)
             {
                 foreach (m_Mail mail in ship.mails)
@@ -152,6 +159,7 @@ namespace SpaceAdventure
                 font.Draw(batch, font.small, ship.mails[(int)pos[1].Y].text, new Vector2(320, 416));
             }
 
+            font.Draw(batch, font.small, "Credits: " + ship.system.credits, new Vector2(320, 544));
             font.Draw(batch, font.small, "Time: " + (hours_played / 3600000) + ":" + (minutes_played / 60000) + ":" + (seconds_played / 1000), new Vector2(64, 544));
         }
 

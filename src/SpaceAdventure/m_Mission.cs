@@ -10,6 +10,7 @@ namespace SpaceAdventure
     {
         public string name;
         public int length;
+        public int reward;
         public bool isVr;
 
         public m_Mission(string handle)
@@ -24,6 +25,7 @@ namespace SpaceAdventure
 
             name = line[0];
             length = int.Parse(line[1], CultureInfo.InvariantCulture);
+            reward = int.Parse(line[2], CultureInfo.InvariantCulture);
         }
     }
 }

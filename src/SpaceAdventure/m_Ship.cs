@@ -10,6 +10,7 @@ namespace SpaceAdventure
     {
         public string name;
         public float speed;
+        public int price;
 
         public m_Ship(string handle)
         {
@@ -23,6 +24,7 @@ namespace SpaceAdventure
 
             name = line[0];
             speed = float.Parse(line[1], CultureInfo.InvariantCulture);
+            price = int.Parse(line[2], CultureInfo.InvariantCulture);
         }
     }
 }

@@ -42,6 +42,30 @@ namespace StarCrossII.Tests
             game.currentState = Main.CurrentState.Explore;
         }
 
+        /// <summary>Saves to the first slot from the pause menu's Save page, and goes back to exploring.</summary>
+        public static void SaveToTheFirstSlot(this Main game)
+        {
+            game.Press(Keys.M);
+            for (int i = 0; i < 7; i++)
+                game.Press(Keys.Down, 200);
+            game.Press(Keys.Enter);
+            game.Press(Keys.Enter);
+            game.Press(Keys.Back);
+            game.Press(Keys.Back);
+        }
+
+        /// <summary>Chooses Resume Story on the title, which opens the saved slots.</summary>
+        public static Title OpenResumeStory(this Main game)
+        {
+            game.LoadMap("KiegansRoom", false);
+            Title title = game.Field<Title>("title");
+            title.titlestate = Title.TitleState.Main;
+            title.pos = new Vector2(0, 1);
+            game.currentState = Main.CurrentState.Title;
+            game.Press(Keys.Enter);
+            return title;
+        }
+
         /// <summary>Runs frames until the condition holds, at most the given number.</summary>
         public static void RunUntil(this Main game, Func<bool> condition, int frames = 600)
         {

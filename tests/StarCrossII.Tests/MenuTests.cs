@@ -93,25 +93,15 @@ namespace StarCrossII.Tests
             foreach (Item item in game.items)
                 item.quantity = item.name == "Tonic" ? 3 : 0;
             game.event_handle[2] = 1;
-            OpenMenu("CenturyStation_GeneralStore", new Vector3(160, 0, 112));
+            game.Explore("CenturyStation_GeneralStore", new Vector3(160, 0, 112));
             menu.gold = 777;
-            Choose(7);
-            Assert.Equal(Menu.MenuState.Save, menu.current_state);
-            game.Press(Keys.Enter);
-            game.Press(Keys.Back);
-            game.Press(Keys.Back);
+            game.SaveToTheFirstSlot();
             Assert.Equal(Main.CurrentState.Explore, game.currentState);
 
             menu.gold = 1;
             game.items.Find(i => i.name == "Tonic").quantity = 0;
             game.event_handle[2] = 0;
-            game.LoadMap("KiegansRoom", false);
-            Title title = game.Field<Title>("title");
-            title.titlestate = Title.TitleState.Main;
-            title.pos = new Vector2(0, 1);
-            game.currentState = Main.CurrentState.Title;
-
-            game.Press(Keys.Enter);
+            Title title = game.OpenResumeStory();
             Assert.Equal(Title.TitleState.Load, title.titlestate);
             Assert.Equal("Royce Kiegan", game.files[0].players[0].name);
             Assert.Empty(game.files[3].players);

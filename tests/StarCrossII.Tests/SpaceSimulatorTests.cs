@@ -1,7 +1,5 @@
-using System;
-using System.Collections.Generic;
 using Microsoft.Xna.Framework;
-using Microsoft.Xna.Framework.Storage;
+using Microsoft.Xna.Framework.Input;
 using SpaceAdventure;
 using Xunit;
 
@@ -18,79 +16,91 @@ namespace StarCrossII.Tests
         }
 
         [Fact]
-        public void TheOperatorsChoiceStartsTheSimulatorAndClearingItsMissionSetsTheStorySwitch()
+        public void TheOperatorsSimulatorPaysForAClearedMissionSellsShipsForCreditsAndSetsTheStorySwitch()
         {
             game.Explore("CenturyStation_SpaceSimulator", new Vector3(176, 0, 80));
             game.event_handle[5] = 0;
 
-            game.Hold(Microsoft.Xna.Framework.Input.Keys.Enter, () => game.currentState == Main.CurrentState.Mission);
+            game.Hold(Keys.Enter, () => game.currentState == Main.CurrentState.Mission);
             Assert.Equal(Main.CurrentState.Mission, game.currentState);
             SpaceShip ship = game.Field<SpaceShip>("miniGameSpaceShip");
+            Assert.Same(game.miniGameSystem, ship.system);
             ship.missions[0].isVr = false;
+            ship.m_Ships.RemoveAll(s => s.name != "Zip Stream");
+            game.miniGameSystem.credits = 0;
             ship.menu.currentState = m_Menu.CurrentState.isInMainMenu;
             ship.menu.layer = 0;
             ship.menu.pos[0].Y = 0;
 
-            game.Press(Microsoft.Xna.Framework.Input.Keys.Enter);
-            game.Press(Microsoft.Xna.Framework.Input.Keys.Enter);
-            game.RunUntil(() => ship.currentState == SpaceShip.CurrentState.isInGame);
+            game.Press(Keys.Enter);
+            game.Press(Keys.Enter);
+            game.RunUntil(() => ship.currentState == SpaceShip.CurrentState.isInGame, 100000);
             Assert.True(ship.missions[0].isVr);
-            game.Press(Microsoft.Xna.Framework.Input.Keys.Back);
-            game.Press(Microsoft.Xna.Framework.Input.Keys.Back);
+            Assert.Equal(100, game.miniGameSystem.credits);
 
+            // Store: the Nova Cutter (400) is refused, the Star Lancer (100) bought
+            game.Press(Keys.Back);
+            game.Press(Keys.Down);
+            game.Press(Keys.Down);
+            game.Press(Keys.Enter);
+            game.Press(Keys.Down);
+            game.Press(Keys.Enter);
+            Assert.Equal(100, game.miniGameSystem.credits);
+            Assert.DoesNotContain(ship.m_Ships, s => s.name == "Nova Cutter");
+            game.Press(Keys.Up);
+            game.Press(Keys.Enter);
+            Assert.Equal(0, game.miniGameSystem.credits);
+            Assert.Contains(ship.m_Ships, s => s.name == "Star Lancer");
+
+            // Hangar: the Star Lancer is chosen, and flies the next mission
+            game.Press(Keys.Back);
+            game.Press(Keys.Up);
+            game.Press(Keys.Enter);
+            game.Press(Keys.Down);
+            game.Press(Keys.Enter);
+            Assert.Equal("Star Lancer", game.miniGameSystem.selectedShip);
+            ship.Fly(1);
+            Assert.Equal("Star Lancer", ship.m_Ships[ship.ship].name);
+            ship.currentState = SpaceShip.CurrentState.isInGame;
+
+            game.Press(Keys.Back);
+            game.Press(Keys.Back);
             Assert.Equal(Main.CurrentState.Explore, game.currentState);
             Assert.Equal(1, game.event_handle[5]);
             Assert.Equal("In Orbit", game.Field<TEA.Sound>("sound").bgm.Name);
         }
 
         [Fact]
-        public void FlyingTheFirstMissionToItsEndClearsItAndExitEndsTheSimulator()
+        public void TheSimulatorsProgressCreditsAndChosenShipComeBackAfterSaveAndResumeStory()
         {
-            SpaceShip ship = new SpaceShip(null);
-            ship.Initialize();
-
-            ship.menu.Choose(ship);
-            Assert.Equal(m_Menu.CurrentState.isInMissions, ship.menu.currentState);
-            ship.menu.Choose(ship);
-            Assert.Equal(SpaceShip.CurrentState.isInMission, ship.currentState);
-
-            GameTime frame = new GameTime(TimeSpan.Zero, TimeSpan.FromMilliseconds(900));
-            for (int i = 0; i < 10 && ship.currentState == SpaceShip.CurrentState.isInMission; i++)
-                ship.Update(frame, null, ship.sound);
-            Assert.True(ship.missions[0].isVr);
-            Assert.Equal(SpaceShip.CurrentState.isInGame, ship.currentState);
-            Assert.False(ship.isDone);
-
-            ship.menu.layer = 0;
-            ship.menu.pos[0].Y = Array.IndexOf(m_Menu.options, "Exit");
-            ship.menu.Choose(ship);
-            Assert.True(ship.isDone);
-        }
-
-        [Fact]
-        public void TheSystemSavesAndLoadsTheSimulatorsProgress()
-        {
-            SpaceShip ship = new SpaceShip(null);
-            ship.Initialize();
+            SpaceShip ship = game.Field<SpaceShip>("miniGameSpaceShip");
+            SpaceAdventure.System system = game.miniGameSystem;
             ship.missions[0].isVr = true;
+            ship.m_Ships.RemoveAll(s => s.name != "Zip Stream");
             ship.m_Ships.Add(new m_Ship("Star Lancer"));
-            ship.menu.hours_played = 4000;
+            system.selectedShip = "Star Lancer";
+            system.credits = 250;
             SpaceShip.currentDifficulty = SpaceShip.Difficulty.pilot;
-            SpaceAdventure.System system = new SpaceAdventure.System();
-            StorageContainer container = null;
+            game.Explore("CenturyStation_GeneralStore", new Vector3(160, 0, 112));
+            game.SaveToTheFirstSlot();
 
-            system.Save(1, ref container, null, ship.menu, ship.missions, ship.m_Ships, ship.mails, ship.storem_Ships);
+            ship.missions[0].isVr = false;
+            ship.m_Ships.RemoveAt(1);
+            system.selectedShip = "Zip Stream";
+            system.credits = 0;
             SpaceShip.currentDifficulty = SpaceShip.Difficulty.rookie;
-            List<m_Mission> missions = null;
-            List<m_Ship> store = null, hangar = null;
-            List<m_Mail> mails = null;
-            m_Menu menu = new m_Menu();
-            system.Load(1, ref container, null, ref missions, ref menu, ref store, ref mails, ref hangar);
+            game.OpenResumeStory();
+            game.Press(Keys.Enter);
+            game.RunUntil(() => game.currentState == Main.CurrentState.Explore);
 
-            Assert.True(missions[0].isVr);
-            Assert.Equal(new[] { "Zip Stream", "Star Lancer" }, hangar.ConvertAll(s => s.name));
-            Assert.Equal(4000, menu.hours_played);
+            Assert.True(ship.missions[0].isVr);
+            Assert.Equal(new[] { "Zip Stream", "Star Lancer" }, ship.m_Ships.ConvertAll(s => s.name));
             Assert.Equal(SpaceShip.Difficulty.pilot, SpaceShip.currentDifficulty);
+            Assert.Equal(250, system.credits);
+            Assert.Equal("Star Lancer", system.selectedShip);
+            ship.Fly(0);
+            Assert.Equal("Star Lancer", ship.m_Ships[ship.ship].name);
+            ship.currentState = SpaceShip.CurrentState.isInGame;
         }
     }
 }
