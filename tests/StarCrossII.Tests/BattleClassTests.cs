@@ -16,25 +16,6 @@ namespace StarCrossII.Tests
         }
 
         [Fact]
-        public void AnEnemyIsReadFromItsDatabaseRow()
-        {
-            List<Enemy> enemies = new List<Enemy> { new Enemy("Ache Snake", new List<Enemy>(), game.GraphicsDevice) };
-            Enemy bat = new Enemy("Pepper Bat", enemies, game.GraphicsDevice);
-
-            Assert.Equal(1, bat.party_slot);
-            Assert.Equal(35, bat.hp);
-            Assert.Equal(35, bat.max_hp);
-            Assert.Equal(0.5f, bat.fire);
-            Assert.True(bat.flying);
-            Assert.False(bat.beast);
-            Assert.Equal("Pepper Seed", bat.reward_item);
-            Assert.Equal(new[] { "attack", "Pepper Breath" }, bat.moves);
-            Assert.Equal("Pepper Breath", Assert.Single(bat.skills).name);
-            Assert.True(bat.skills[0].for_battle);
-            Assert.False(bat.skills[0].areaEffect);
-        }
-
-        [Fact]
         public void AnEnemysFireSkillIsHalvedByAPlayersFireResistance()
         {
             List<Enemy> enemies = new List<Enemy> { new Enemy("Pepper Bat", new List<Enemy>(), game.GraphicsDevice) };

@@ -21,8 +21,11 @@ namespace StarCrossII.Tests
         {
             game.Explore("CenturyStation_BattleSimulator", new Vector3(160, 0, 112));
             // Enough health that the enemies' turns while a test plays cannot knock the party out
-            game.players[0].max_hp = game.players[0].hp = 5000;
-            game.players[0].bad_status = "";
+            foreach (Player player in game.players)
+            {
+                player.max_hp = player.hp = 5000;
+                player.bad_status = "";
+            }
             game.LoadBattle(nonEscapable, "", "", fatal);
             game.RunUntil(() => game.currentState == Main.CurrentState.Battle && game.enemies.Count > 0);
             return game.Field<Battle>("battle");
@@ -45,28 +48,43 @@ namespace StarCrossII.Tests
         }
 
         [Fact]
-        public void AnAttackDealsItsDamageAndTheSimulatorLetsThePartyEscape()
+        public void AnAttackDealsItsDamageASingleTargetSkillStrikesOneAndTheSimulatorLetsThePartyEscape()
         {
-            Battle battle = StartBattle(false, false);
-            Enemy enemy = Assert.Single(game.enemies);
-            Assert.Contains(enemy.name, new[] { "Ache Snake", "Pepper Bat" });
+            game.players.Add(new Player("Kayla Vault", game.players));
+            game.LoadPlayers();
+            try
+            {
+                Battle battle = StartBattle(false, false);
+                Enemy enemy = Assert.Single(game.enemies);
+                Assert.Contains(enemy.name, new[] { "Ache Snake", "Pepper Bat" });
 
-            PlayersTurn(battle);
-            Attack(battle, 0);
-            // 14 attack + 4 of the Foil Blade, less the enemy's defense, spread by up to a tenth
-            int damage = enemy.max_hp - enemy.hp;
-            Assert.InRange(damage, 18 - enemy.base_defense - 1, 18 - enemy.base_defense + 1);
+                PlayersTurn(battle);
+                Attack(battle, 0);
+                // 14 attack + 4 of the Foil Blade, less the enemy's defense, spread by up to a tenth
+                int damage = enemy.max_hp - enemy.hp;
+                Assert.InRange(damage, 18 - enemy.base_defense - 1, 18 - enemy.base_defense + 1);
 
-            game.RunUntil(() => battle.battle_state != Battle.BattleState.player);
-            PlayersTurn(battle);
-            for (int i = 0; i < 5; i++)
-                game.Press(Keys.Down);
-            game.Press(Keys.Enter);
-            Assert.Equal(Battle.BattleState.run, battle.battle_state);
-            game.Press(Keys.Enter);
-            game.RunUntil(() => game.currentState == Main.CurrentState.Explore);
-            Assert.True(battle.done);
-            Assert.Empty(game.enemies);
+                // The enemy's skill (Venom Bite, Pepper Breath) has no area effect: one of the two is struck
+                enemy.moves = new[] { enemy.skills[0].name };
+                battle.enemy_turn_timer[enemy.party_slot] = battle.max_turn_timer;
+                game.RunUntil(() => game.players.Exists(p => p.hp < p.max_hp));
+                Assert.Single(game.players, p => p.hp < p.max_hp);
+
+                game.RunUntil(() => battle.battle_state != Battle.BattleState.enemy);
+                PlayersTurn(battle);
+                for (int i = 0; i < 5; i++)
+                    game.Press(Keys.Down);
+                game.Press(Keys.Enter);
+                Assert.Equal(Battle.BattleState.run, battle.battle_state);
+                game.Press(Keys.Enter);
+                game.RunUntil(() => game.currentState == Main.CurrentState.Explore);
+                Assert.True(battle.done);
+                Assert.Empty(game.enemies);
+            }
+            finally
+            {
+                game.players.RemoveAll(p => p.name == "Kayla Vault");
+            }
         }
 
         [Fact]

@@ -1,3 +1,7 @@
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Input;
+using AdventureRpg;
+using TEA;
 using Xunit;
 
 namespace StarCrossII.Tests
@@ -23,6 +27,30 @@ namespace StarCrossII.Tests
             Assert.NotNull(game.players[0].model);
             Assert.Equal("Rising Blade", game.techs[0].name);
             Assert.Equal(24, game.achievements.Count);
+        }
+
+        [Fact]
+        public void BeginStoryWakesRoyceInHisRoomAfterThePrologue()
+        {
+            Title title = game.Field<Title>("title");
+            title.titlestate = Title.TitleState.Main;
+            title.pos = Vector2.Zero;
+            game.currentState = Main.CurrentState.Title;
+            game.players[0].velocity = Vector3.Zero;
+
+            game.Press(Keys.Enter);
+
+            Assert.Equal("KiegansRoom", game.Field<Map>("map").name);
+            Assert.Equal(new Vector3(32, 0, 32), game.players[0].pos);
+            Scene scene = game.Field<Scene>("scene");
+            Assert.Equal("Start", scene.handle);
+            Assert.True(scene.on);
+            Assert.Equal(Main.CurrentState.Credits, game.currentState);
+            Assert.Equal("Prologue", game.Field<Credits>("credits").name);
+
+            game.Hold(Keys.Back, () => game.currentState != Main.CurrentState.Credits);
+            Assert.Equal(Main.CurrentState.Explore, game.currentState);
+            Assert.Equal("KiegansRoom", game.Field<Map>("map").name);
         }
     }
 }

@@ -22,7 +22,6 @@ namespace StarCrossII.Tests
         {
             game.Explore("CenturyStation_GeneralStore", new Vector3(176, 0, 76));
             Menu menu = game.Field<Menu>("menu");
-            menu.gold = 500;
             Item potion = game.items.Find(i => i.name == "Potion");
             potion.quantity = 0;
 
@@ -31,20 +30,23 @@ namespace StarCrossII.Tests
             Shop shop = game.Field<Shop>("shop");
             Assert.Equal(12, shop.items.Count);
             game.RunUntil(() => shop.timer == 0);
+            // Counted from the store once open: a long frame can let the Enter that opened it buy too
+            int potions = potion.quantity;
+            menu.gold = 500;
 
             game.Press(Keys.Enter);
-            Assert.Equal(1, potion.quantity);
+            Assert.Equal(potions + 1, potion.quantity);
             Assert.Equal(470, menu.gold);
 
             menu.gold = 29;
             game.Press(Keys.Enter);
-            Assert.Equal(1, potion.quantity);
+            Assert.Equal(potions + 1, potion.quantity);
             Assert.Equal(29, menu.gold);
 
             game.Press(Keys.Right);
             Assert.Equal(Shop.GameState.Selling, shop.current_state);
             game.Press(Keys.Enter);
-            Assert.Equal(0, potion.quantity);
+            Assert.Equal(potions, potion.quantity);
             Assert.Equal(44, menu.gold);
 
             game.Press(Keys.Back);

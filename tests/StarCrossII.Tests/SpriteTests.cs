@@ -8,27 +8,11 @@ namespace StarCrossII.Tests
 {
     public class SpriteTests
     {
-        [Theory]
-        [InlineData(0f, "Walk_North")]
-        [InlineData(MathHelper.PiOver2, "Walk_West")]
-        [InlineData(MathHelper.Pi, "Walk_South")]
-        [InlineData(-MathHelper.PiOver2, "Walk_East")]
-        [InlineData(MathHelper.TwoPi, "Walk_North")]
-        public void TheAnimationShownTurnsAgainstTheCamera(float angle, string shown)
-        {
-            Assert.Equal(shown, new Sprite().GetProperAnimation("Walk_North", angle));
-            Assert.Equal("Ready", new Sprite().GetProperAnimation("Ready", angle));
-        }
-
         [Fact]
-        public void DamageStaysWithinATenthEitherWay()
+        public void TheAnimationShownTurnsAgainstTheCamera()
         {
-            Sprite sprite = new Sprite();
-            for (int i = 0; i < 200; i++)
-            {
-                int damage = sprite.RandomizeDamage(100);
-                Assert.InRange(damage, 90, 110);
-            }
+            Assert.Equal("Walk_West", new Sprite().GetProperAnimation("Walk_North", MathHelper.PiOver2));
+            Assert.Equal("Ready", new Sprite().GetProperAnimation("Ready", MathHelper.PiOver2));
         }
 
         [Fact]

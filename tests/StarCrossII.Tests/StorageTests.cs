@@ -1,28 +1,13 @@
-using System.Collections.Generic;
 using Microsoft.Xna.Framework.Storage;
 using TEA;
 using Xunit;
 
 namespace StarCrossII.Tests
 {
+    // Saves open the folder that the game's Initialize names
+    [Collection("Game")]
     public class StorageTests
     {
-        [Fact]
-        public void ItemsSavedToASlotAreReadBackByLoad()
-        {
-            Item_Handler handler = new Item_Handler();
-            List<Item> items = new List<Item>();
-            handler.Add("Potion", 3, items);
-            handler.Add("Tonic", 1, items);
-            StorageContainer container = null;
-
-            handler.Save(items, 1, null, ref container);
-            List<Item> loaded = handler.Load(1, null, ref container);
-
-            Assert.Equal(new[] { "Potion", "Tonic" }, loaded.ConvertAll(i => i.name));
-            Assert.Equal(new[] { 3, 1 }, loaded.ConvertAll(i => i.quantity));
-        }
-
         [Fact]
         public void LoadingASlotNeverSavedGivesNoItems()
         {

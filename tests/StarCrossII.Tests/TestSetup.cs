@@ -16,7 +16,6 @@ namespace StarCrossII.Tests
             Directory.SetCurrentDirectory(AppContext.BaseDirectory);
             string saves = Path.Combine(Path.GetTempPath(), "StarCrossII.Tests." + Environment.ProcessId);
             Environment.SetEnvironmentVariable("STARCROSS_SAVE_ROOT", saves);
-            Main.storagePath = "StarCrossII";
         }
     }
 }

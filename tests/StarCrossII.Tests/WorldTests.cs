@@ -79,6 +79,8 @@ namespace StarCrossII.Tests
         }
     }
 
+    // Its Sound must not start beside the game's own
+    [Collection("Game")]
     public class AchievementTests
     {
         [Fact]
