@@ -395,6 +395,7 @@ namespace StarCrossII
             {
                 p.rotation = players[0].rotation;
                 p.pos = newPos;
+                p.velocity = Vector3.Zero;
                 if (map.height_info.IsOnHeightmap(p.pos))
                 {
                     p.pos.Y = map.terrainBumpiness + map.height_info.GetHeight(new Vector3(p.pos.X, 0, p.pos.Z));

@@ -36,12 +36,13 @@ namespace StarCrossII.Tests
         [Fact]
         public void WalkingIntoAWarpLoadsItsMapWithThePlayerWhereMainSays()
         {
-            game.Explore("KiegansRoom", new Vector3(208, 0, 112));
+            game.Explore("KiegansRoom", new Vector3(208, 0, 48));
+            game.players[0].rotation = Quaternion.Identity;
 
-            for (int frame = 0; frame < 600 && CurrentMap().name != "CenturyStation_Halls"; frame++)
-                game.RunOneFrame();
-            for (int frame = 0; frame < 600 && game.currentState != Main.CurrentState.Explore; frame++)
-                game.RunOneFrame();
+            game.Hold(Keys.S, () => CurrentMap().name == "CenturyStation_Halls");
+            game.RunUntil(() => game.currentState == Main.CurrentState.Explore);
+            // with no key held he stands where he arrived, clear of the Halls' door back
+            game.Wait(2000);
 
             Assert.Equal("CenturyStation_Halls", CurrentMap().name);
             Assert.Equal(Main.CurrentState.Explore, game.currentState);
