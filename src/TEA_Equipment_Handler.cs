@@ -48,10 +48,11 @@ namespace TEA
                 {
                     foreach (Equip equip in equips)
                     {
-                        if (players[player_slot].weapon.name == equip.name ||
+                        if (equip.type == equips[equip_slot].type &&
+                            (players[player_slot].weapon.name == equip.name ||
                             players[player_slot].armor.name == equip.name ||
                             players[player_slot].ring.name == equip.name ||
-                            players[player_slot].necklace.name == equip.name)
+                            players[player_slot].necklace.name == equip.name))
                         {
                             equip.quantity++;
                         }
@@ -96,6 +97,7 @@ namespace TEA
             {
                 if (container != null)
                     container.Dispose();
+                throw;
             }
         }
 
@@ -128,6 +130,7 @@ namespace TEA
             {
                 if (container != null)
                     container.Dispose();
+                throw;
             }
             return equips;
         }

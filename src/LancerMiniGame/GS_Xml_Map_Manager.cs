@@ -105,7 +105,7 @@ namespace TEA
 
                 container.CreateDirectory(fileDirectory);
                 // Open the file, creating it if necessary.
-                Stream stream = container.OpenFile(fileDirectory + "Maps_" + slot + ".tea", FileMode.OpenOrCreate);
+                Stream stream = container.OpenFile(fileDirectory + "Maps_" + slot + ".tea", FileMode.Create);
 
                 StreamWriter write = new StreamWriter(stream);
 
@@ -121,7 +121,7 @@ namespace TEA
 
                 write.Close();
 
-                stream = container.OpenFile(fileDirectory + "Structures_" + slot + ".tea", FileMode.OpenOrCreate);
+                stream = container.OpenFile(fileDirectory + "Structures_" + slot + ".tea", FileMode.Create);
 
                 write = new StreamWriter(stream);
 
@@ -137,8 +137,9 @@ namespace TEA
                 container.Dispose();
 
                 map.SaveObjectData(deviceManager, ref container);
+                SaveObjectData(slot, deviceManager, ref container);
             }
-            catch { container.Dispose(); }
+            catch { container.Dispose(); throw; }
         }
 
         /// <summary>
@@ -248,7 +249,7 @@ namespace TEA
                     try
                     {
                         Stream loadF = container.OpenFile(fileLoad + map + ".tea", FileMode.OpenOrCreate);
-                        Stream saveF = container.OpenFile(fileDirectory + map + ".tea", FileMode.OpenOrCreate);
+                        Stream saveF = container.OpenFile(fileDirectory + map + ".tea", FileMode.Create);
 
                         StreamReader reader = new StreamReader(loadF);
                         StreamWriter writer = new StreamWriter(saveF);
@@ -263,7 +264,7 @@ namespace TEA
 
                         // Open the file, giving the option to create it if necessary.
                         loadF = container.OpenFile(fileLoad + map + "_S.tea", FileMode.OpenOrCreate);
-                        saveF = container.OpenFile(fileDirectory + map + "_S.tea", FileMode.OpenOrCreate);
+                        saveF = container.OpenFile(fileDirectory + map + "_S.tea", FileMode.Create);
 
                         reader = new StreamReader(loadF);
                         writer = new StreamWriter(saveF);
@@ -324,7 +325,7 @@ namespace TEA
                     try
                     {
                         Stream loadF = container.OpenFile(fileDirectory + map + ".tea", FileMode.OpenOrCreate);
-                        Stream saveF = container.OpenFile(fileLoad + map + ".tea", FileMode.OpenOrCreate);
+                        Stream saveF = container.OpenFile(fileLoad + map + ".tea", FileMode.Create);
 
                         StreamReader reader = new StreamReader(loadF);
                         StreamWriter writer = new StreamWriter(saveF);
@@ -339,7 +340,7 @@ namespace TEA
 
                         // Open the file, giving the option to create it if necessary.
                         loadF = container.OpenFile(fileDirectory + map + "_S.tea", FileMode.OpenOrCreate);
-                        saveF = container.OpenFile(fileLoad + map + "_S.tea", FileMode.OpenOrCreate);
+                        saveF = container.OpenFile(fileLoad + map + "_S.tea", FileMode.Create);
 
                         reader = new StreamReader(loadF);
                         writer = new StreamWriter(saveF);
@@ -362,7 +363,7 @@ namespace TEA
 
                 container.Dispose();
             }
-            catch { container.Dispose(); }
+            catch { container.Dispose(); throw; }
         }
         #endregion
     }

@@ -94,7 +94,7 @@ namespace SpaceAdventure
 
             batch.DrawString(font, input, pos + new Vector2(2, 2), new
                 Color(0, 0, 0, 150));
-            batch.DrawString(font, input, pos, color);
+            batch.DrawString(font, input, pos, new Color(150,150,150));
         }
 
         public void DrawGray(SpriteBatch batch, SpriteFont font, string input,
@@ -102,7 +102,7 @@ namespace SpaceAdventure
 
             batch.DrawString(font, input, pos + new Vector2(2, 2), new
                 Color(0, 0, 0, 150));
-            batch.DrawString(font, input, pos, color);
+            batch.DrawString(font, input, pos, new Color(150,150,150));
         }
 
         public void DrawColor(SpriteBatch batch, SpriteFont font, string input,

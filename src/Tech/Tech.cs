@@ -67,7 +67,7 @@ namespace TEA
 
         public Tech(string name, GraphicsDevice graphics)
 		{
-			aspect_ratio = graphics.Viewport.Width/graphics.Viewport.Height;
+			aspect_ratio = (float)graphics.Viewport.Width/graphics.Viewport.Height;
             animations.Add("Main",new Animation(true, 60, new Vector2(0,0), new Vector2(64,64), 3));
 			StreamReader reader = new StreamReader("Database/Tech.txt");
 			string [] splitLine = reader.ReadLine().Split('\t');
@@ -298,12 +298,12 @@ namespace TEA
 							players[target_slot].hp = 0;
 							players[target_slot].bad_status = "KO";
 						}
-						else 
+						else if (isImmune(status, players[target_slot]) == false)
 						{
                             InflictStatus(players[target_slot].resistance + (int)(players[target_slot].resistance * players[target_slot].supportResistance), status, ref players[target_slot].statuses, charge);
 						}
 					}
-					else 
+					else if (isImmune(status, players[target_slot]) == false)
 					{
 						InflictStatus(players[target_slot].resistance + (int)(players[target_slot].resistance * players[target_slot].supportResistance), status, ref players[target_slot].statuses, charge);
 					}

@@ -40,6 +40,7 @@ namespace StarCross
             catch
             {
                 container.Dispose();
+                throw;
             }
         }
 
@@ -71,6 +72,7 @@ namespace StarCross
             catch
             {
                 container.Dispose();
+                throw;
             }
             return locations;
         }

@@ -265,7 +265,7 @@ namespace TEA
                 string titleSaveDirectory = Path.Combine(container.DisplayName, "Data/SavedGames/MapData/");
                 container.CreateDirectory(titleSaveDirectory);
 
-                Stream stream = container.OpenFile(titleSaveDirectory + name + ".tea", FileMode.OpenOrCreate);
+                Stream stream = container.OpenFile(titleSaveDirectory + name + ".tea", FileMode.Create);
                 StreamWriter writer = new StreamWriter(stream);
 
                 foreach (Npc npc in npcs)
@@ -275,7 +275,7 @@ namespace TEA
                 }
                 writer.Close();
                 //Save structures
-                stream = container.OpenFile(titleSaveDirectory + name + "_S.tea", FileMode.OpenOrCreate);
+                stream = container.OpenFile(titleSaveDirectory + name + "_S.tea", FileMode.Create);
                 writer = new StreamWriter(stream);
 
                 foreach (Structure str in structures)
@@ -417,6 +417,7 @@ namespace TEA
                 if (fogs[i].isDone)
                 {
                     fogs.Remove(fogs[i]);
+                    i--;
                 }
             }
         }
@@ -463,6 +464,7 @@ namespace TEA
                 if (fogs[i].isDone)
                 {
                     fogs.Remove(fogs[i]);
+                    i--;
                 }
             }
         }
@@ -638,7 +640,7 @@ namespace TEA
         {
             for (int i = 0; i < player.max_sp; i++)
             {
-                if (i > player.sp)
+                if (i >= player.sp)
                 {
                     font.Draw(batch, font.large, "|", new Vector2(320 + (i * 4), 488),
                               new Color(255, 150, 150), true);

@@ -35,6 +35,22 @@ namespace StarCrossII.Tests
         }
 
         [Fact]
+        public void AnEquippedSupportLendsItsBonusesOnceHoweverOftenTheStatsAreTakenUp()
+        {
+            List<Player> players = new List<Player>();
+            players.Add(new Player("Royce Kiegan", players));
+            SupportAbility support = new SupportAbility("Vp Up I") { isEquipped = true, supportXp = 0.5f, supportFireRes = 0.25f };
+            players[0].supportAbilities.Add(support);
+
+            players[0].UpdateStats();
+            players[0].UpdateStats();
+
+            Assert.Equal(0.1f, players[0].supportHp);
+            Assert.Equal(0.5f, players[0].supportXp);
+            Assert.Equal(0.25f, players[0].supportFireRes);
+        }
+
+        [Fact]
         public void AStatusLendsItsModifiersUntilItsTurnsWearOff()
         {
             List<Player> players = new List<Player>();

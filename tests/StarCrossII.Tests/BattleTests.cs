@@ -66,9 +66,12 @@ namespace StarCrossII.Tests
 
                 // The enemy's skill (Venom Bite, Pepper Breath) has no area effect: one of the two is struck
                 enemy.moves = new[] { enemy.skills[0].name };
+                int mp = enemy.mp;
                 battle.enemy_turn_timer[enemy.party_slot] = battle.max_turn_timer;
                 game.RunUntil(() => game.players.Exists(p => p.hp < p.max_hp));
                 Assert.Single(game.players, p => p.hp < p.max_hp);
+                // and strikes once
+                Assert.Equal(mp - enemy.skills[0].sp_consumption, enemy.mp);
 
                 game.RunUntil(() => battle.battle_state != Battle.BattleState.enemy);
                 PlayersTurn(battle);
@@ -105,6 +108,8 @@ namespace StarCrossII.Tests
 
             foreach (Enemy enemy in game.enemies)
                 enemy.hp = 1;
+            // Royce's blow takes the first one's last hit point and no more
+            game.enemies[0].base_defense = royce.base_attack + royce.weapon.stat_bonus + royce.bonusAttack - 1;
             Attack(battle, 0);
             game.RunUntil(() => battle.battle_state != Battle.BattleState.player);
             PlayersTurn(battle);

@@ -70,6 +70,46 @@ namespace StarCrossII.Tests
             Assert.Equal(pos.X, game.players[0].pos.X);
         }
 
+        [Fact]
+        public void ASceneWalksAnNpcFromTheFirstOfItsStepsWhereverHisPatrolHadGot()
+        {
+            game.Explore("CenturyStation_Halls", new Vector3(800, 0, 233));
+            Npc cadet = CurrentMap().npcs.Find(n => n.name == "Cadet001");
+            cadet.movement_slot = 6;
+            cadet.movement_interval = 20;
+            float z = cadet.pos.Z;
+
+            Scene scene = OnePhase("MoveNpc", "Cadet001", "NN");
+            game.RunUntil(() => !scene.on);
+
+            Assert.False(scene.on);
+            Assert.Equal(z - 64, cadet.pos.Z);
+        }
+
+        [Fact]
+        public void ASceneTurnsTheCameraToItsAngleAndGoesOn()
+        {
+            game.Explore("KiegansRoom", new Vector3(208, 0, 48));
+
+            Scene scene = OnePhase("RotateCamera", "2", "");
+            game.RunUntil(() => !scene.on);
+
+            Assert.False(scene.on);
+        }
+
+        // Puts on a scene of one phase, as a scene file gives it
+        Scene OnePhase(string header, string text_1, string text_2)
+        {
+            Scene scene = new Scene { on = true };
+            scene.pos.Add(new Vector2(50, 400));
+            scene.header.Add(header);
+            scene.text_1.Add(text_1);
+            scene.text_2.Add(text_2);
+            scene.text_3.Add("");
+            game.SetField("scene", scene);
+            return scene;
+        }
+
         Map CurrentMap()
         {
             return (Map)typeof(Main).GetField("map", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(game);

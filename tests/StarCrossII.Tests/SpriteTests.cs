@@ -1,5 +1,7 @@
+using System;
 using System.Collections.Generic;
 using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Graphics;
 using StarCross;
 using TEA;
 using Xunit;
@@ -31,6 +33,31 @@ namespace StarCrossII.Tests
 
             sprite.CureStatus("Poison", ref statuses);
             Assert.False(statuses[0].isInUse);
+        }
+    }
+
+    [Collection("Game")]
+    public class AnimationTests
+    {
+        readonly Main game;
+
+        public AnimationTests(GameFixture fixture)
+        {
+            game = fixture.Game;
+        }
+
+        [Fact]
+        public void AnAnimationCutsItsFramesIntoOneTexture()
+        {
+            Texture2D sheet = new Texture2D(game.GraphicsDevice, 4, 1);
+            sheet.SetData(new[] { Color.Red, Color.Red, Color.Blue, Color.Blue });
+            Animation animation = new Animation(true, 100, Vector2.Zero, new Vector2(2, 1), 1);
+            GameTime frame = new GameTime(TimeSpan.Zero, TimeSpan.FromMilliseconds(16));
+
+            Texture2D first = animation.Animate(frame, sheet, game.GraphicsDevice);
+            Texture2D second = animation.Animate(frame, sheet, game.GraphicsDevice);
+
+            Assert.Same(first, second);
         }
     }
 }

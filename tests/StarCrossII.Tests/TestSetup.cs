@@ -17,5 +17,11 @@ namespace StarCrossII.Tests
             string saves = Path.Combine(Path.GetTempPath(), "StarCrossII.Tests." + Environment.ProcessId);
             Environment.SetEnvironmentVariable("STARCROSS_SAVE_ROOT", saves);
         }
+
+        /// <summary>The folder that the game's saves go to, in the container that its Initialize names.</summary>
+        public static string SavedGames
+        {
+            get { return Path.Combine(Environment.GetEnvironmentVariable("STARCROSS_SAVE_ROOT"), Main.storagePath, Main.storagePath, "Data", "SavedGames"); }
+        }
     }
 }

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.IO;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Storage;
@@ -100,10 +101,13 @@ namespace StarCrossII.Tests
 
             StorageContainer container = null;
             handler.Save(null, ref container, achievements);
-            List<Achievement> loaded = handler.Load(null, ref container, new List<Achievement> { new Achievement("Collector"), new Achievement("Item Hoarder") });
-            Assert.True(loaded[0].isUnlocked);
-            Assert.Equal(10, loaded[0].variable);
-            Assert.False(loaded[1].isUnlocked);
+            // Pumped, never saved yet, comes first and is left as it is
+            File.Delete(Path.Combine(TestSetup.SavedGames, "Achievements", "Pumped.tea"));
+            List<Achievement> loaded = handler.Load(null, ref container, new List<Achievement> { new Achievement("Pumped"), new Achievement("Collector"), new Achievement("Item Hoarder") });
+            Assert.False(loaded[0].isUnlocked);
+            Assert.True(loaded[1].isUnlocked);
+            Assert.Equal(10, loaded[1].variable);
+            Assert.False(loaded[2].isUnlocked);
         }
     }
 }

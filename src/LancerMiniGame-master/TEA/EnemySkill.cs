@@ -183,7 +183,7 @@ namespace TEA
         }
         public EnemySkill(string handle, GraphicsDevice graphics)
         {
-            aspect_ratio = graphics.Viewport.Width / graphics.Viewport.Height;
+            aspect_ratio = (float)graphics.Viewport.Width / graphics.Viewport.Height;
             animations.Add("Main", new Animation(true, 60, new Vector2(0, 0), new Vector2(64, 64), 3));
             System.IO.StreamReader store = new System.IO.StreamReader("Database/EnemySkill.txt");
             string[] src = store.ReadLine().Split('\t');

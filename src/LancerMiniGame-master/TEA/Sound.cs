@@ -35,7 +35,9 @@ namespace TEA
             {
                 if (sfx[y].IsPlaying == false)
                 {
+                    sfx[y].Dispose();
                     sfx.Remove(sfx[y]);
+                    y--;
                 }
             }
         }

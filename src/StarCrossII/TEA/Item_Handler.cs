@@ -69,7 +69,7 @@ namespace TEA
                     {
                         players[player_slot].hp = players[player_slot].max_hp + (int)(players[player_slot].max_hp * players[player_slot].supportHp);
                     }
-                    if (players[player_slot].hp < 0)
+                    if (players[player_slot].hp <= 0)
                     {
                         players[player_slot].hp = 0;
                         players[player_slot].bad_status = "KO";
@@ -116,7 +116,7 @@ namespace TEA
                     {
                         enemies[player_slot].hp = enemies[player_slot].max_hp;
                     }
-                    if (enemies[player_slot].hp < 0)
+                    if (enemies[player_slot].hp <= 0)
                     {
                         enemies[player_slot].hp = 0;
                         enemies[player_slot].bad_status = "KO";
@@ -188,6 +188,7 @@ namespace TEA
             catch
             {
                 container.Dispose();
+                throw;
             }
         }
         public List<Item> Load(int slot, StorageDeviceManager deviceManager, ref StorageContainer container)
@@ -222,6 +223,7 @@ namespace TEA
             catch
             {
                 container.Dispose();
+                throw;
             }
             return items;
         }

@@ -199,6 +199,7 @@ namespace TEA
             catch
             {
                 container.Dispose();
+                throw;
             }
         }
         public List<Player> Load(string file_row, int slot, GraphicsDevice gDevice, StorageDeviceManager deviceManager, ref StorageContainer container)

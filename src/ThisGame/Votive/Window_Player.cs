@@ -654,7 +654,7 @@ namespace StarCrossII
 
                 camera.Update(this);
 
-                if (Math.Abs(rotation.Y - index) < 0.05f)
+                if (Math.Abs(Quaternion.Dot(rotation, Quaternion.CreateFromAxisAngle(new Vector3(0, -1, 0), index))) > 0.999f)
                     scene.done_moving = true;
             }
 
@@ -721,7 +721,7 @@ namespace StarCrossII
 
                 players[(int)y].hp -= dam;
 
-                if (players[(int)y].hp < 0)
+                if (players[(int)y].hp <= 0)
                 {
                     players[(int)y].hp = 0;
                     players[(int)y].bad_status = "KO";
@@ -743,7 +743,7 @@ namespace StarCrossII
 
                 enemies[(int)y].hp -= dam;
 
-                if (enemies[(int)y].hp < 0)
+                if (enemies[(int)y].hp <= 0)
                 {
                     enemies[(int)y].hp = 0;
                     enemies[(int)y].bad_status = "KO";
@@ -941,7 +941,7 @@ namespace StarCrossII
 
                 this.LearnTech(37, "Beak Ravager", techs, device);
 
-                this.LearnTech(39, "Beak Ravager", techs, device);
+                this.LearnTech(39, "Sushi Ravager", techs, device);
 
                 this.LearnTech(41, "Beast Ravager", techs, device);
 
@@ -1149,6 +1149,16 @@ namespace StarCrossII
             supportSdefense = 0.0f;
             supportMove = 0.0f;
             supportResistance = 0.0f;
+            supportXp = 0.0f;
+            supportGp = 0.0f;
+            supportDrop = 0.0f;
+            supportFireRes = 0.0f;
+            supportWaterRes = 0.0f;
+            supportWindRes = 0.0f;
+            supportEarthRes = 0.0f;
+            autoStatus = "";
+            statusImmune = "";
+            supportItemPower = 0.0f;
 
             foreach (StarCross.StatusEffect status in statuses)
             {

@@ -261,7 +261,7 @@ namespace TEA
 					}
 					if (current_state == MenuState.Party && layer == 1)
 					{
-						if (pos[layer].Y > 2 || pos[layer].Y > players.Count - 3)
+						if (pos[layer].Y > 2 || pos[layer].Y > players.Count - 4)
 						{
 							pos[layer].Y = 0;
 						}
@@ -548,6 +548,7 @@ namespace TEA
 
 					if (current_state == MenuState.Save) //Save the Game.
 					{
+						saveFailed = false;
 						try
 						{
 							//Open the Storage Container
@@ -599,8 +600,14 @@ namespace TEA
 						catch
 						{
 							container.Dispose();
+							saveFailed = true;
+							current_state = MenuState.Hub;
+							timer = 250;
 						}
+					}
 
+					if (current_state == MenuState.Save)
+					{
 						try
 						{
 							equipment_handler.Save(equips, (int)pos[0].Y, deviceManager, ref container);
@@ -624,6 +631,7 @@ namespace TEA
 						}
 						catch
 						{
+							saveFailed = true;
 							current_state = MenuState.Hub;
 							timer = 250;
 						}

@@ -54,6 +54,7 @@ namespace StarCross
             catch
             {
                 container.Dispose();
+                throw;
             }
         }
 
@@ -98,6 +99,7 @@ namespace StarCross
             catch
             {
                 container.Dispose();
+                throw;
             }
 
             return quests;

@@ -94,7 +94,12 @@ namespace TEA
             }
             source = new Rectangle((int)start.X + frame * (int)size.X, (int)start.Y, (int)size.X, (int)size.Y);
 
-            tex = new Texture2D(device, (int)size.X, (int)size.Y, true, SurfaceFormat.Color);
+            if (tex == null)
+                tex = new Texture2D(device, (int)size.X, (int)size.Y, true, SurfaceFormat.Color);
+            sprite_data = new Color[(int)(size.X * size.Y)];
+            device.Textures[0] = null;
+            player_tex.GetData(0, source, sprite_data, 0, sprite_data.Length);
+            tex.SetData(sprite_data, 0, sprite_data.Length);
             return tex;
         }
 

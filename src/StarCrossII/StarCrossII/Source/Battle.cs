@@ -139,7 +139,7 @@ namespace TEA
 
         public Battle(bool deadly, bool boss, string path, string scene_path, string win, string menu, string curs, GraphicsDevice device)
         {
-            aspect_ratio = device.Viewport.Width / device.Viewport.Height;
+            aspect_ratio = (float)device.Viewport.Width / device.Viewport.Height;
 
             rot.X = -1.575f;
             rot.Y = 0;
@@ -208,6 +208,7 @@ namespace TEA
                 if (counters[x].lifetime > counters[x].maxLifeTime)
                 {
                     counters.Remove(counters[x]);
+                    x--;
                 }
             }
             #endregion
@@ -243,7 +244,7 @@ namespace TEA
                 p.UpdateStats();
                 foreach (StatusEffect status in p.statuses)
                 {
-                    if (status.isInUse && status.name == p.autoStatus)
+                    if (status.name == p.autoStatus)
                         status.isInUse = true;
                 }
             }
@@ -1698,29 +1699,6 @@ namespace TEA
                                         }
                                     }
 
-                                    players[(int)pos[0].Y].sp += 2;
-                                    if (players[(int)pos[0].Y].sp > 100)
-                                    {
-                                        players[(int)pos[0].Y].sp = 100;
-                                    }
-                                    players[(int)pos[0].Y].animation_handle = "Hit";
-                                    players[(int)pos[0].Y].attack_timer = 500;
-                                    enemies[active_turn_slot].animation_handle = "Fight";
-                                    enemies[active_turn_slot].attack_timer = 500;
-
-                                    int procDamage = skill.Use(skill.usage, active_turn_slot, (int)pos[0].Y, ref players, ref enemies,
-                                        statusEffects, sound);
-                                    if (procDamage != 0)
-                                    {
-                                        if (skill.usage == 1)
-                                        {
-                                            counters.Add(new Counter(procDamage + "", GetScreenPosition(device, camera, players[(int)pos[0].Y].battle_pos), colorHeal, new Vector2(0, -2), counterLife));
-                                        }
-                                        if (skill.usage == 0)
-                                        {
-                                            counters.Add(new Counter(procDamage + "", GetScreenPosition(device, camera, players[(int)pos[0].Y].battle_pos), colorDamage, new Vector2(0, -2), counterLife));
-                                        }
-                                    }
                                     skill.is_in_use = true;
                                     fight_scene_timer = skill.scene_time;
                                     foundMove = true;
@@ -2065,7 +2043,7 @@ namespace TEA
 
             if (battle_state == BattleState.player)
             {
-                cursor.Draw(batch, 96, 96, new Vector2(96 + (230 * active_turn_slot), 452));
+                cursor.Draw(batch, 96, 96, new Vector2(96 + (200 * active_turn_slot), 452));
             }
             if (battle_state == BattleState.player && battle_menu_state == MenuState.main)
             {

@@ -65,28 +65,32 @@ namespace SpaceAdventure
                 {
                     missionnames += mi.name + "#";
                 }
-                missionnames = missionnames.Remove(missionnames.Length - 1, 1);
+                if (missionnames.Length > 0)
+                    missionnames = missionnames.Remove(missionnames.Length - 1, 1);
                 Writer.WriteLine(missionnames);
                 missionnames = "";
                 foreach (m_Mission mi in missions)
                 {
                     missionnames += mi.isVr + "#";
                 }
-                missionnames = missionnames.Remove(missionnames.Length - 1, 1);
+                if (missionnames.Length > 0)
+                    missionnames = missionnames.Remove(missionnames.Length - 1, 1);
                 Writer.WriteLine(missionnames);
                 missionnames = "";
                 foreach (m_Ship mi in storeShips)
                 {
                     missionnames += mi.name + "#";
                 }
-                missionnames = missionnames.Remove(missionnames.Length - 1, 1);
+                if (missionnames.Length > 0)
+                    missionnames = missionnames.Remove(missionnames.Length - 1, 1);
                 Writer.WriteLine(missionnames);
                 missionnames = "";
                 foreach (m_Ship mi in ships)
                 {
                     missionnames += mi.name + "#";
                 }
-                missionnames = missionnames.Remove(missionnames.Length - 1, 1);
+                if (missionnames.Length > 0)
+                    missionnames = missionnames.Remove(missionnames.Length - 1, 1);
                 Writer.WriteLine(missionnames);
                 Writer.WriteLine(global::System.Globalization.CultureInfo.InvariantCulture.TextInfo.ToTitleCase(SpaceShip.currentDifficulty.ToString()));
                 Writer.WriteLine(SpaceShip.difficulty);
@@ -101,7 +105,9 @@ namespace SpaceAdventure
             }
             catch
             {
-                container.Dispose();
+                if (container != null)
+                    container.Dispose();
+                throw;
             }
         }
 
@@ -129,24 +135,24 @@ namespace SpaceAdventure
                 credits = int.Parse(reader.ReadLine(), global::System.Globalization.NumberStyles.Integer);
                 selectedShip = reader.ReadLine();
                 missions = new List<m_Mission>();
-                var filename = reader.ReadLine().Split('#');
+                var filename = reader.ReadLine().Split(new[] { '#' }, StringSplitOptions.RemoveEmptyEntries);
                 foreach (string s in filename)
                 {
                     missions.Add(new m_Mission(s));
                 }
-                filename = reader.ReadLine().Split('#');
+                filename = reader.ReadLine().Split(new[] { '#' }, StringSplitOptions.RemoveEmptyEntries);
                 for (int i = 0; i < filename.Length; i++)
                 {
                     missions[i].isVr = bool.Parse(filename[i]);
                 }
                 storeShips = new List<m_Ship>();
-                filename = reader.ReadLine().Split('#');
+                filename = reader.ReadLine().Split(new[] { '#' }, StringSplitOptions.RemoveEmptyEntries);
                 foreach (string s in filename)
                 {
                     storeShips.Add(new m_Ship(s));
                 }
                 ships = new List<m_Ship>();
-                filename = reader.ReadLine().Split('#');
+                filename = reader.ReadLine().Split(new[] { '#' }, StringSplitOptions.RemoveEmptyEntries);
                 foreach (string s in filename)
                 {
                     ships.Add(new m_Ship(s));
@@ -171,6 +177,7 @@ namespace SpaceAdventure
             catch
             {
                 container.Dispose();
+                throw;
             }
         }
 

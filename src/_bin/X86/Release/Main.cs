@@ -1677,7 +1677,7 @@ namespace StarCrossII
                     }
                     if (scene.handle == "Warp SacredMountain_WindingPath_North" && scene.end)
                     {
-                        LoadWarp("SacredMountain_WindingPath", false);
+                        LoadWarp("SacredMountain_WindingPath", true);
                         SetPlayer(new Vector3(80, 0, 48));
                     }
                     if (scene.handle == "Warp SacredMountain_RestStop_South" && scene.end)
@@ -1939,7 +1939,7 @@ namespace StarCrossII
                     }
                     if (scene.handle == "Warp RainbowVillage_HutB_North" && scene.end)
                     {
-                        LoadWarp("RainbowVillagee_HutB", false);
+                        LoadWarp("RainbowVillage_HutB", false);
                         SetPlayer(new Vector3(160, 0, 48));
                     }
                     if (scene.handle == "Warp RainbowVillage_Plaza_OutsideHutB" && scene.end)
@@ -2802,7 +2802,7 @@ namespace StarCrossII
 
                         //Abyssal Ruins
                         if (map.name == "AbyssalRuins_Descent" || map.name == "AbyssalRuins_Depths" || map.name == "AbyssalRuins_Maze"
-                            || map.name == "AbyssalRuins_Junction" || map.name == "AbyssalRuins_CryoChamber")
+                            || map.name == "AbyssalRuins_Junction" || map.name == "AbyssalRuins_CryoStasis")
                         {
                             LoadBattleMap("Fight_Abyss");
 

@@ -145,6 +145,11 @@ namespace TEA
             if (scene.on && scene.header[scene.phase] == "MoveNpc" && scene.text_1[scene.phase] == this.name)
             {
                 //If it's time to move a player, load the movement portion of the dialogue script into the Npc's movement.
+                if (!is_moving)
+                {
+                    movement_slot = 0;
+                    movement_interval = 0;
+                }
                 is_moving = true;
 
                 if (movement_interval < 32)

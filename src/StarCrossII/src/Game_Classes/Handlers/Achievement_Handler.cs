@@ -63,6 +63,7 @@ namespace StarCrossII
                 {
                     container.Dispose();
                 }
+                throw;
             }
         }
 
@@ -87,8 +88,11 @@ namespace StarCrossII
                     Stream stream = container.OpenFile(path + ach.handle + ".tea", FileMode.OpenOrCreate);
                     StreamReader reader = new StreamReader(stream);
 
-                    ach.isUnlocked = bool.Parse(reader.ReadLine());
-                    ach.variable = int.Parse(reader.ReadLine(), CultureInfo.InvariantCulture);
+                    if (!reader.EndOfStream)
+                    {
+                        ach.isUnlocked = bool.Parse(reader.ReadLine());
+                        ach.variable = int.Parse(reader.ReadLine(), CultureInfo.InvariantCulture);
+                    }
 
                     reader.Close();
                     stream.Close();

@@ -19,7 +19,7 @@ namespace AdventureRpg
             timer = 300;
             maxChoices = numChoices - 1;
             currentChoice = 0;
-            pos.Add(new Vector2(64, 400));
+            pos.Add(position);
             on = true;
             end = false;
             phase = 0;

@@ -2,6 +2,7 @@ using System;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework;
 using System.IO;
+using System.Globalization;
 using TEA;
 
 namespace StarCrossII
@@ -35,27 +36,27 @@ namespace StarCrossII
             reader.Close();
 
             name = line[0];
-            cost = int.Parse(line[1]);
-            supportHp = float.Parse(line[2]);
-            supportMp = float.Parse(line[3]);
-            supportAttack = float.Parse(line[4]);
-            supportDefense = float.Parse(line[5]);
-            supportSattack = float.Parse(line[6]);
-            supportSdefense = float.Parse(line[7]);
-            supportResistance = float.Parse(line[8]);
-            supportMove = float.Parse(line[9]);
-            supportSp = float.Parse(line[10]);
-            supportAp = float.Parse(line[11]);
-            supportXp += float.Parse(line[12]);
-            supportGp += float.Parse(line[13]);
-            supportDrop += float.Parse(line[14]);
-            supportFireRes += float.Parse(line[15]);
-            supportWaterRes += float.Parse(line[16]);
-            supportWindRes += float.Parse(line[17]);
-            supportEarthRes += float.Parse(line[18]);
+            cost = int.Parse(line[1], CultureInfo.InvariantCulture);
+            supportHp = float.Parse(line[2], CultureInfo.InvariantCulture);
+            supportMp = float.Parse(line[3], CultureInfo.InvariantCulture);
+            supportAttack = float.Parse(line[4], CultureInfo.InvariantCulture);
+            supportDefense = float.Parse(line[5], CultureInfo.InvariantCulture);
+            supportSattack = float.Parse(line[6], CultureInfo.InvariantCulture);
+            supportSdefense = float.Parse(line[7], CultureInfo.InvariantCulture);
+            supportResistance = float.Parse(line[8], CultureInfo.InvariantCulture);
+            supportMove = float.Parse(line[9], CultureInfo.InvariantCulture);
+            supportSp = float.Parse(line[10], CultureInfo.InvariantCulture);
+            supportAp = float.Parse(line[11], CultureInfo.InvariantCulture);
+            supportXp += float.Parse(line[12], CultureInfo.InvariantCulture);
+            supportGp += float.Parse(line[13], CultureInfo.InvariantCulture);
+            supportDrop += float.Parse(line[14], CultureInfo.InvariantCulture);
+            supportFireRes += float.Parse(line[15], CultureInfo.InvariantCulture);
+            supportWaterRes += float.Parse(line[16], CultureInfo.InvariantCulture);
+            supportWindRes += float.Parse(line[17], CultureInfo.InvariantCulture);
+            supportEarthRes += float.Parse(line[18], CultureInfo.InvariantCulture);
             autoStatus = line[19];
             statusImmune = line[20];
-            supportItemPower += float.Parse(line[21]);
+            supportItemPower += float.Parse(line[21], CultureInfo.InvariantCulture);
             description = line[22];
         }
     }

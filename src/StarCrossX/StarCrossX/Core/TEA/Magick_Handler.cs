@@ -37,6 +37,7 @@ namespace TEA
             catch
             {
                 container.Dispose();
+                throw;
             }
         }
     }

@@ -47,7 +47,9 @@ namespace TEA
             }
             catch
             {
-                container.Dispose();
+                if (container != null)
+                    container.Dispose();
+                throw;
             }
         }
 
@@ -84,7 +86,9 @@ namespace TEA
             }
             catch
             {                
-                container.Dispose();
+                if (container != null)
+                    container.Dispose();
+                throw;
             }
         }
     }

@@ -42,7 +42,9 @@ namespace TEA
             }
             catch
             {
-                container.Dispose();
+                if (container != null)
+                    container.Dispose();
+                throw;
             }
         }
 
@@ -79,6 +81,7 @@ namespace TEA
             catch
             {
                 container.Dispose();
+                throw;
             }
 
             return techs;
