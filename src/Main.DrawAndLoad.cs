@@ -114,7 +114,7 @@ namespace StarCrossII
                 font.Draw(batch, font.xLarge, "Loading Content", new Vector2(256, 224));
                 for (int a = 0; a < 100; a++)
                 {
-                    if (a > (int)((float)(100f / (float)percentComplete) * (float)percentLoaded))
+                    if (a > (int)(100f / percentComplete * percentLoaded))
                         font.Draw(batch, font.xLarge, "|", new Vector2(256 + (4 * a), 320), new Color(255, 150, 150), true);
                     else font.Draw(batch, font.xLarge, "|", new Vector2(256 + (4 * a), 320), new Color(150, 255, 150), true);
                 }

@@ -41,34 +41,34 @@ namespace StarCrossII
             #region handle achievement systems
 
             //collector
-            int integer = 0;
+            int score = 0;
             foreach (TEA.Item i in items)
-            { if (i.quantity > 0) { integer++; } }
-            if (achievementHandler.GetAchievement("Collector", achievements).variable < integer)
-            { achievementHandler.GetAchievement("Collector", achievements).variable = integer; }
+            { if (i.quantity > 0) { score++; } }
+            if (achievementHandler.GetAchievement("Collector", achievements).variable < score)
+            { achievementHandler.GetAchievement("Collector", achievements).variable = score; }
 
             //item hoarder
-            integer = 0;
+            score = 0;
             foreach (TEA.Item i in items)
-            { if (i.quantity > integer) { integer = i.quantity; } }
-            if (achievementHandler.GetAchievement("Item Hoarder", achievements).variable < integer)
-            { achievementHandler.GetAchievement("Item Hoarder", achievements).variable = integer; }
+            { if (i.quantity > score) { score = i.quantity; } }
+            if (achievementHandler.GetAchievement("Item Hoarder", achievements).variable < score)
+            { achievementHandler.GetAchievement("Item Hoarder", achievements).variable = score; }
 
             //pumped
-            integer = 0;
+            score = 0;
             foreach (TEA.Tech t in techs)
-            { if (t.level > integer) { integer = t.level; } }
-            if (achievementHandler.GetAchievement("Pumped", achievements).variable < integer)
-            { achievementHandler.GetAchievement("Pumped", achievements).variable = integer; }
+            { if (t.level > score) { score = t.level; } }
+            if (achievementHandler.GetAchievement("Pumped", achievements).variable < score)
+            { achievementHandler.GetAchievement("Pumped", achievements).variable = score; }
 
             //master grinder & team grinder
             int totalLevels = 0;
-            integer = 0;
+            score = 0;
             foreach (Player p in players)
             { totalLevels = totalLevels + p.level;
-            if (p.level > integer) { integer = p.level; } }
-            if (achievementHandler.GetAchievement("Master Grinder", achievements).variable < integer)
-            { achievementHandler.GetAchievement("Master Grinder", achievements).variable = integer; }
+            if (p.level > score) { score = p.level; } }
+            if (achievementHandler.GetAchievement("Master Grinder", achievements).variable < score)
+            { achievementHandler.GetAchievement("Master Grinder", achievements).variable = score; }
             if (achievementHandler.GetAchievement("Team Grinder", achievements).variable < totalLevels)
             { achievementHandler.GetAchievement("Team Grinder", achievements).variable = totalLevels; }
 
@@ -87,11 +87,8 @@ namespace StarCrossII
 
             if (keyboardState.IsKeyDown(Keys.F1))
             {
-                bool x = false;
-
-                if (graphics.IsFullScreen == false && x == false)
+                if (graphics.IsFullScreen == false)
                 {
-                    x = true;
                     graphics.IsFullScreen = true;
                 }
                 graphics.ApplyChanges();
@@ -257,16 +254,16 @@ namespace StarCrossII
                         StorageDevice device = StorageDevice.EndShowSelector(result);
 
                         // Open a storage container.
-                        IAsyncResult result2 =
+                        IAsyncResult containerResult =
                             device.BeginOpenContainer(storagePath, null, null);
 
                         // Wait for the WaitHandle to become signaled.
-                        result2.AsyncWaitHandle.WaitOne();
+                        containerResult.AsyncWaitHandle.WaitOne();
 
-                        container = device.EndOpenContainer(result2);
+                        container = device.EndOpenContainer(containerResult);
 
                         // Close the wait handle.
-                        result2.AsyncWaitHandle.Close();
+                        containerResult.AsyncWaitHandle.Close();
 
                         #endregion
 
@@ -513,7 +510,7 @@ namespace StarCrossII
                         if (choice.choiceMade == 0)
                         {
                             if (HasItem("Viper Needle", 10))
-                            { scene = new TEA.Scene("Altar001 Opens"); ; event_handle[34] = 1; item_handler.Remove("Viper Needle", 10, items); }
+                            { scene = new TEA.Scene("Altar001 Opens"); event_handle[34] = 1; item_handler.Remove("Viper Needle", 10, items); }
                             else
                             { scene = new TEA.Scene("Not Enough Items"); }
                         }
@@ -523,7 +520,7 @@ namespace StarCrossII
                         if (choice.choiceMade == 0)
                         {
                             if (HasItem("Apple Bomb", 10))
-                            { scene = new TEA.Scene("Altar002 Opens"); ; event_handle[35] = 1; item_handler.Remove("Apple Bomb", 10, items); }
+                            { scene = new TEA.Scene("Altar002 Opens"); event_handle[35] = 1; item_handler.Remove("Apple Bomb", 10, items); }
                             else
                             { scene = new TEA.Scene("Not Enough Items"); }
                         }
@@ -533,7 +530,7 @@ namespace StarCrossII
                         if (choice.choiceMade == 0)
                         {
                             if (HasItem("Adamant Fang", 10))
-                            { scene = new TEA.Scene("Altar003 Opens"); ; event_handle[36] = 1; item_handler.Remove("Adamant Fang", 10, items); }
+                            { scene = new TEA.Scene("Altar003 Opens"); event_handle[36] = 1; item_handler.Remove("Adamant Fang", 10, items); }
                             else
                             { scene = new TEA.Scene("Not Enough Items"); }
                         }
@@ -543,7 +540,7 @@ namespace StarCrossII
                         if (choice.choiceMade == 0)
                         {
                             if (HasItem("Onyx Claw", 10))
-                            { scene = new TEA.Scene("Altar004 Opens"); ; event_handle[37] = 1; item_handler.Remove("Onyx Claw", 10, items); }
+                            { scene = new TEA.Scene("Altar004 Opens"); event_handle[37] = 1; item_handler.Remove("Onyx Claw", 10, items); }
                             else
                             { scene = new TEA.Scene("Not Enough Items"); }
                         }

@@ -132,9 +132,8 @@ namespace StarCrossII {
             graphics.PreferredBackBufferWidth = 800;
             graphics.ApplyChanges();
 
-            Microsoft.Xna.Framework.Graphics.Viewport viewport = GraphicsDevice.Viewport;
-            float aspect = (float)viewport.Width / GraphicsDevice.Viewport.Height;
-            aspect_ratio = aspect;
+            Viewport viewport = GraphicsDevice.Viewport;
+            aspect_ratio = (float)viewport.Width / viewport.Height;
 
             map_content = new ContentManager(Content.ServiceProvider, Content.RootDirectory);
             player_content = new ContentManager(Content.ServiceProvider, Content.RootDirectory);

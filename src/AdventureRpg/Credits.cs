@@ -81,7 +81,7 @@ namespace AdventureRpg
             batch.Draw(tex, new Rectangle(0, 0, 800, 600), Color.White);
             for (int i = 0; i < lines.Count; i++)
             {
-                font.Draw(batch, font.large, @lines[i], new Vector2(64, 600 + 32*i + pos), Color.White);
+                font.Draw(batch, font.large, lines[i], new Vector2(64, 600 + 32*i + pos), Color.White);
             }
         }
     }

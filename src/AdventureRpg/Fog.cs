@@ -45,7 +45,7 @@ namespace AdventureRpg
 
         public void Draw(SpriteBatch batch, Texture2D tex)
         {
-            batch.Draw(tex, new Vector2(320 + (int)pos.X, 240 + (int)pos.Y), new Rectangle(0, 0, tex.Width, tex.Height), new Color(255, 255, 255, (int)(byte)fade));
+            batch.Draw(tex, new Vector2(320 + (int)pos.X, 240 + (int)pos.Y), new Rectangle(0, 0, tex.Width, tex.Height), new Color(255, 255, 255, fade));
         }
 
     }

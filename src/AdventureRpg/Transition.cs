@@ -60,9 +60,9 @@ namespace AdventureRpg
                         fades[a, b] = (byte)(254 - rand.Next(100));
                     }
                 currentColor =
-                    new Color((int)color.R,
-                        (int)color.G,
-                        (int)color.B);
+                    new Color(color.R,
+                        color.G,
+                        color.B);
             }
             if (tran == 3)
             {
@@ -77,9 +77,9 @@ namespace AdventureRpg
                         fades[a, b] = 254;
                     }
                 currentColor =
-                    new Color((int)color.R,
-                        (int)color.G,
-                        (int)color.B);
+                    new Color(color.R,
+                        color.G,
+                        color.B);
             }
             isDone = false;
         }

@@ -41,7 +41,6 @@ namespace ArcLancer
         public void Update(Player player)
         {
             this.staticPos = new Vector3(0, 32, 128);
-            KeyboardState state = Keyboard.GetState();
              
             //Camera stuff
             pos = Vector3.Transform(staticPos, Matrix.CreateFromQuaternion(player.rotation));
@@ -88,7 +87,6 @@ namespace ArcLancer
         {
             
             this.staticPos = new Vector3(0, 150, 250);
-            KeyboardState state = Keyboard.GetState();
 
             //Camera stuff
             pos = staticPos ;
@@ -109,7 +107,6 @@ namespace ArcLancer
         public void Update(Vector3 lookatPos, Vector3 staticPosition, Player player)
         {
             staticPos = staticPosition;
-            KeyboardState state = Keyboard.GetState();
 
             //Camera stuff
             pos = staticPos ;
@@ -156,9 +153,9 @@ namespace ArcLancer
         }
 
         public void UpdateForMenu() {
-            Quaternion lol = Quaternion.CreateFromAxisAngle(new Vector3(0, 1, 0),.005f);
+            Quaternion turn = Quaternion.CreateFromAxisAngle(new Vector3(0, 1, 0),.005f);
 
-            rotation *= lol;
+            rotation *= turn;
 
             pos = Vector3.Transform(staticPos, Matrix.CreateFromQuaternion(rotation));
 
@@ -174,29 +171,29 @@ namespace ArcLancer
 
         public static Quaternion CreateFromYawPitchRoll(Vector3 up, float yaw, Vector3 right, float pitch, Vector3 forward, float roll)
         {
-            Quaternion result = Quaternion.CreateFromAxisAngle(up, (float)yaw);
-            result.Normalize();
+            Quaternion yawRotation = Quaternion.CreateFromAxisAngle(up, yaw);
+            yawRotation.Normalize();
 
-            Quaternion fromAxisAngle2 = Quaternion.CreateFromAxisAngle(right, (float)pitch);
-            fromAxisAngle2.Normalize();
+            Quaternion pitchRotation = Quaternion.CreateFromAxisAngle(right, pitch);
+            pitchRotation.Normalize();
 
-            Quaternion quaternion3 = Quaternion.CreateFromAxisAngle(forward, (float)roll);
-            quaternion3.Normalize();
+            Quaternion rollRotation = Quaternion.CreateFromAxisAngle(forward, roll);
+            rollRotation.Normalize();
 
-            Quaternion quaternion = (result * fromAxisAngle2) * quaternion3;
-            quaternion.Normalize();
+            Quaternion rotation = (yawRotation * pitchRotation) * rollRotation;
+            rotation.Normalize();
 
-            return quaternion;
+            return rotation;
         }
 
         public static Matrix GetViewMatrix(ref Vector3 position, ref Vector3 target, ref Vector3 up, float yaw, float pitch, float roll)
         {
-            Vector3 vector = target - position;
-            Vector3 look = Vector3.Cross(vector, up);
+            Vector3 forward = target - position;
+            Vector3 right = Vector3.Cross(forward, up);
 
-            Quaternion rotation = Camera.CreateFromYawPitchRoll(up, yaw, look, pitch, vector, roll);
+            Quaternion rotation = Camera.CreateFromYawPitchRoll(up, yaw, right, pitch, forward, roll);
 
-            target = position + Vector3.Transform(vector, rotation);
+            target = position + Vector3.Transform(forward, rotation);
             up = Vector3.Transform(up, rotation);
 
             return Matrix.CreateLookAt(position, target, up);

@@ -27,7 +27,7 @@ namespace SpaceAdventure
         }
 
         public void Draw(SpriteBatch batch, SpriteFont font, string input,
-           Vector2 pos, Color whatever) {
+           Vector2 pos, Color textColor) {
 
             batch.DrawString(font, input, pos + new Vector2(2, 2), new
                 Color(0, 0, 0, 150));
@@ -35,15 +35,15 @@ namespace SpaceAdventure
         }
 
         public void Draw(SpriteBatch batch, SpriteFont font, string input,
-          Vector2 pos, Color whatever, bool useColor) {
+          Vector2 pos, Color textColor, bool useColor) {
 
             batch.DrawString(font, input, pos + new Vector2(2, 2), new
-                Color(0, 0, 0, (int)whatever.A));
-            batch.DrawString(font, input, pos, whatever);
+                Color(0, 0, 0, (int)textColor.A));
+            batch.DrawString(font, input, pos, textColor);
         }
 
         public void Draw(SpriteBatch batch, SpriteFont font, string input,
-             Vector2 pos, Color whatever, int cutoff) {
+             Vector2 pos, Color textColor, int cutoff) {
 
             batch.DrawString(font, input, pos + new Vector2(2, 2), new
                 Color(0, 0, 0, 150));
@@ -51,7 +51,7 @@ namespace SpaceAdventure
         }
 
         public void Draw(SpriteBatch batch, SpriteFont font, int x, int y,
-            string input, Color whatever) {
+            string input, Color textColor) {
 
             batch.DrawString(font, input, new Vector2(x,y) + new Vector2(2, 2), new
                 Color(0, 0, 0, 150));
@@ -90,7 +90,7 @@ namespace SpaceAdventure
         }
 
         public void DrawGray(SpriteBatch batch, SpriteFont font, string input,
-            Vector2 pos, Color whatever, int cutoff) {
+            Vector2 pos, Color textColor, int cutoff) {
 
             batch.DrawString(font, input, pos + new Vector2(2, 2), new
                 Color(0, 0, 0, 150));
@@ -98,7 +98,7 @@ namespace SpaceAdventure
         }
 
         public void DrawGray(SpriteBatch batch, SpriteFont font, string input,
-            Vector2 pos, Color whatever) {
+            Vector2 pos, Color textColor) {
 
             batch.DrawString(font, input, pos + new Vector2(2, 2), new
                 Color(0, 0, 0, 150));
@@ -106,11 +106,11 @@ namespace SpaceAdventure
         }
 
         public void DrawColor(SpriteBatch batch, SpriteFont font, string input,
-        Vector2 pos, Color whatever) {
+        Vector2 pos, Color textColor) {
 
             batch.DrawString(font, input, pos + new Vector2(2, 2), new
                 Color(0, 0, 0, 150));
-            batch.DrawString(font, input, pos, whatever);
+            batch.DrawString(font, input, pos, textColor);
         }
     }
 }

@@ -17,12 +17,12 @@ namespace StarCross
         public int timer;
         public bool done, worldSelected;
 
-        public WorldMap(string ImagePath, List<Location> insertLocations)
+        public WorldMap(string imagePath, List<Location> insertLocations)
         {
             done = false;
             timer = 300;
             locations = insertLocations;
-            texPath = ImagePath;
+            texPath = imagePath;
         }
 
         public void Update(GameTime gametime, PlayerIndex pIndex)

@@ -24,7 +24,7 @@ namespace TEA
 
         public void Draw(SpriteBatch batch, int width, int height, Vector2 pos)
         {
-            batch.Draw(this.tex, new Rectangle((int)pos.X - 32, (int)pos.Y - 16, 32, 32), new Color(255, 255, 255, (int)(byte)fade));
+            batch.Draw(this.tex, new Rectangle((int)pos.X - 32, (int)pos.Y - 16, 32, 32), new Color(255, 255, 255, fade));
 
             fade = fade + fadeDirection;
             if (fade >= 255 || fade <= 100)

@@ -90,41 +90,41 @@ namespace TEA
 
             file.ReadLine();
             int[,] normal_structures = new int[(int) (size.X/32), (int) (size.Z/32)];
-            int mapID = 0;
-            while (mapID < size.Z/32)
+            int row = 0;
+            while (row < size.Z/32)
             {
                 string line = file.ReadLine();
                 for (int i = 0; i < line.Length; i++)
                 {
-                    normal_structures[i, mapID] = int.Parse(line[i] + "");
+                    normal_structures[i, row] = int.Parse(line[i] + "");
                 }
-                mapID++;
+                row++;
             }
 
             file.ReadLine();
             int[,] npc_data = new int[(int)(size.X / 32), (int)(size.Z / 32)];
-            mapID = 0;
-            while (mapID < size.Z / 32)
+            row = 0;
+            while (row < size.Z / 32)
             {
                 string line = file.ReadLine();
                 for (int i = 0; i < line.Length; i++)
                 {
-                    npc_data[i, mapID] = int.Parse(line[i] + "");
+                    npc_data[i, row] = int.Parse(line[i] + "");
                 }
-                mapID++;
+                row++;
             }
 
             file.ReadLine();
             int[,] wall_structures = new int[(int) (size.X/32), (int) (size.Z/32)];
-            mapID = 0;
-            while (mapID < size.Z/32)
+            row = 0;
+            while (row < size.Z/32)
             {
                 string line = file.ReadLine();
                 for (int i = 0; i < line.Length; i++)
                 {
-                    wall_structures[i, mapID] = int.Parse(line[i] + "");
+                    wall_structures[i, row] = int.Parse(line[i] + "");
                 }
-                mapID++;
+                row++;
             }
 
             string[] outer_walls = file.ReadLine().Split('#');
@@ -583,9 +583,9 @@ namespace TEA
 
         public void DrawEvents(SpriteBatch batch, Camera camera, GraphicsDevice device, Player player, Controller controller)
         {
-            foreach (Npc bNpc in npcs)
+            foreach (Npc npc in npcs)
             {
-                bNpc.DrawEvent(batch, camera, device, player, controller);
+                npc.DrawEvent(batch, camera, device, player, controller);
             }
         }
 

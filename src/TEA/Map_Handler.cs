@@ -248,11 +248,11 @@ namespace TEA
                 {
                     try
                     {
-                        Stream loadF = container.OpenFile(fileLoad + map + ".tea", FileMode.OpenOrCreate);
-                        Stream saveF = container.OpenFile(fileDirectory + map + ".tea", FileMode.Create);
+                        Stream source = container.OpenFile(fileLoad + map + ".tea", FileMode.OpenOrCreate);
+                        Stream target = container.OpenFile(fileDirectory + map + ".tea", FileMode.Create);
 
-                        StreamReader reader = new StreamReader(loadF);
-                        StreamWriter writer = new StreamWriter(saveF);
+                        StreamReader reader = new StreamReader(source);
+                        StreamWriter writer = new StreamWriter(target);
 
                         while (!reader.EndOfStream)
                         {
@@ -263,11 +263,11 @@ namespace TEA
                         writer.Close();
 
                         // Open the file, giving the option to create it if necessary.
-                        loadF = container.OpenFile(fileLoad + map + "_S.tea", FileMode.OpenOrCreate);
-                        saveF = container.OpenFile(fileDirectory + map + "_S.tea", FileMode.Create);
+                        source = container.OpenFile(fileLoad + map + "_S.tea", FileMode.OpenOrCreate);
+                        target = container.OpenFile(fileDirectory + map + "_S.tea", FileMode.Create);
 
-                        reader = new StreamReader(loadF);
-                        writer = new StreamWriter(saveF);
+                        reader = new StreamReader(source);
+                        writer = new StreamWriter(target);
 
                         while (!reader.EndOfStream)
                         {
@@ -324,11 +324,11 @@ namespace TEA
                 {
                     try
                     {
-                        Stream loadF = container.OpenFile(fileDirectory + map + ".tea", FileMode.OpenOrCreate);
-                        Stream saveF = container.OpenFile(fileLoad + map + ".tea", FileMode.Create);
+                        Stream source = container.OpenFile(fileDirectory + map + ".tea", FileMode.OpenOrCreate);
+                        Stream target = container.OpenFile(fileLoad + map + ".tea", FileMode.Create);
 
-                        StreamReader reader = new StreamReader(loadF);
-                        StreamWriter writer = new StreamWriter(saveF);
+                        StreamReader reader = new StreamReader(source);
+                        StreamWriter writer = new StreamWriter(target);
 
                         while (!reader.EndOfStream)
                         {
@@ -339,11 +339,11 @@ namespace TEA
                         writer.Close();
 
                         // Open the file, giving the option to create it if necessary.
-                        loadF = container.OpenFile(fileDirectory + map + "_S.tea", FileMode.OpenOrCreate);
-                        saveF = container.OpenFile(fileLoad + map + "_S.tea", FileMode.Create);
+                        source = container.OpenFile(fileDirectory + map + "_S.tea", FileMode.OpenOrCreate);
+                        target = container.OpenFile(fileLoad + map + "_S.tea", FileMode.Create);
 
-                        reader = new StreamReader(loadF);
-                        writer = new StreamWriter(saveF);
+                        reader = new StreamReader(source);
+                        writer = new StreamWriter(target);
 
                         while (!reader.EndOfStream)
                         {

@@ -345,10 +345,10 @@ namespace TEA
         {
             if (this.box_collision.Intersects(player.box_event) && event_array[event_group] != "" && event_array[event_group] != null && !is_hidden)
             {
-                Vector3 temp = device.Viewport.Project(pos, camera.projectionMatrix, camera.viewMatrix, Matrix.Identity);
+                Vector3 projected = device.Viewport.Project(pos, camera.projectionMatrix, camera.viewMatrix, Matrix.Identity);
                 Vector2 center;
-                center.X = temp.X;
-                center.Y = temp.Y;
+                center.X = projected.X;
+                center.Y = projected.Y;
 
                 if (!player.specialOn && radarType != 4 && radarType != 5 && radarType != 6 && radarType != 7)
                 {
@@ -388,60 +388,59 @@ namespace TEA
             this.collision = event_box;
 
             //Begin opening and reading the Database, dynamically loading everything needed but processing only what is required.
-            StreamReader ScanFile = new StreamReader("Database/Npc.txt");
-            string[] tempString = ScanFile.ReadLine().Split('\t');
-            while (tempString[0] != handle)
+            StreamReader reader = new StreamReader("Database/Npc.txt");
+            string[] row = reader.ReadLine().Split('\t');
+            while (row[0] != handle)
             {
-                tempString = ScanFile.ReadLine().Split('\t');
+                row = reader.ReadLine().Split('\t');
             }
 
-            this.name = tempString[0];
+            this.name = row[0];
             this.max_movement_cycle = 7;
-            this.movements = tempString[1];
+            this.movements = row[1];
             this.movement = new string[this.movements.Length];
             for (int i = 0; i < movement.Length; i++)
             {
                 this.movement[i] = this.movements.Substring(i, 1);
             }
 
-            this.animation_row = this.animation_row;
             this.movement_slot = 0;
-            this.movement_speed = int.Parse(tempString[2], CultureInfo.InvariantCulture);
+            this.movement_speed = int.Parse(row[2], CultureInfo.InvariantCulture);
 
-            this.size = new Vector2(int.Parse(tempString[3], CultureInfo.InvariantCulture), int.Parse(tempString[4], CultureInfo.InvariantCulture));
+            this.size = new Vector2(int.Parse(row[3], CultureInfo.InvariantCulture), int.Parse(row[4], CultureInfo.InvariantCulture));
             this.event_array = new string[]
             {
-                tempString[5],
-                tempString[6],
-                tempString[7]
+                row[5],
+                row[6],
+                row[7]
             };
 
             this.event_group = 0;
-            this.activate_on_intersect = bool.Parse(tempString[8]);
-            this.animation_path_walk = tempString[9];
-            if (tempString[10] == "" || tempString[10] == null)
+            this.activate_on_intersect = bool.Parse(row[8]);
+            this.animation_path_walk = row[9];
+            if (row[10] == "" || row[10] == null)
             {
                 this.animation_handle = "Face_South";
                 this.last_direction = "Face_South";
             }
             else
             {
-                this.animation_handle = tempString[10];
-                this.last_direction = tempString[10];
+                this.animation_handle = row[10];
+                this.last_direction = row[10];
             }
 
-            if (tempString[11] == "" || tempString[11] == null)
+            if (row[11] == "" || row[11] == null)
             {
                 this.model_path = "Models/SquareSprite";
             }
             else
             {
-                this.model_path = tempString[11];
+                this.model_path = row[11];
             }
-            ScanFile.Close();
+            reader.Close();
 
-            radarVisible = bool.Parse(tempString[12]);
-            radarType = int.Parse(tempString[13], CultureInfo.InvariantCulture);
+            radarVisible = bool.Parse(row[12]);
+            radarType = int.Parse(row[13], CultureInfo.InvariantCulture);
 
 
             #region Animations Setup

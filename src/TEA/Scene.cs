@@ -62,8 +62,8 @@ namespace TEA
 
                     while (!reader.EndOfStream)
                     {
-                        int xx = Int32.Parse(reader.ReadLine(), CultureInfo.InvariantCulture);
-                        int yy = Int32.Parse(reader.ReadLine(), CultureInfo.InvariantCulture);
+                        int x = Int32.Parse(reader.ReadLine(), CultureInfo.InvariantCulture);
+                        int y = Int32.Parse(reader.ReadLine(), CultureInfo.InvariantCulture);
 
                         pos.Add(new Vector2(50, 400));
 
@@ -85,10 +85,10 @@ namespace TEA
                     instant = 1;
                     event_handle_switch = 0;
 
-                    int xx = 64; // Message box
-                    int yy = 400;
+                    int x = 64; // Message box
+                    int y = 400;
 
-                    pos.Add(new Vector2(xx, yy));
+                    pos.Add(new Vector2(x, y));
                     header.Add("");
                     text_1.Add("");
                     text_2.Add("");

@@ -27,21 +27,21 @@ namespace TEA
         {
             try
             {
-                IAsyncResult asyncResult = StorageDevice.BeginShowSelector(Microsoft.Xna.Framework.PlayerIndex.One, null, null);
+                IAsyncResult asyncResult = StorageDevice.BeginShowSelector(PlayerIndex.One, null, null);
                 StorageDevice device = StorageDevice.EndShowSelector(asyncResult);
-                IAsyncResult deviceresult = device.BeginOpenContainer(Main.storagePath, null, null);
+                IAsyncResult containerResult = device.BeginOpenContainer(Main.storagePath, null, null);
 
-                deviceresult.AsyncWaitHandle.WaitOne();
-                container = device.EndOpenContainer(deviceresult);
-                deviceresult.AsyncWaitHandle.Close();
+                containerResult.AsyncWaitHandle.WaitOne();
+                container = device.EndOpenContainer(containerResult);
+                containerResult.AsyncWaitHandle.Close();
 
                 string path = Path.Combine(container.DisplayName, "Data/SavedGames/");
                 container.CreateDirectory(path);
 
                 Stream stream = container.CreateFile(path + "Sounds_" + slot + ".tea");
-                StreamWriter Writer = new StreamWriter(stream);
-                Writer.WriteLine(sound.bgm.Name);
-                Writer.Close();
+                StreamWriter writer = new StreamWriter(stream);
+                writer.WriteLine(sound.bgm.Name);
+                writer.Close();
 
                 container.Dispose();
             }
@@ -64,25 +64,25 @@ namespace TEA
         {
             try
             {
-                IAsyncResult asyncResult = StorageDevice.BeginShowSelector(Microsoft.Xna.Framework.PlayerIndex.One, null, null);
+                IAsyncResult asyncResult = StorageDevice.BeginShowSelector(PlayerIndex.One, null, null);
                 StorageDevice device = StorageDevice.EndShowSelector(asyncResult);
-                IAsyncResult deviceresult = device.BeginOpenContainer(Main.storagePath, null, null);
+                IAsyncResult containerResult = device.BeginOpenContainer(Main.storagePath, null, null);
 
-                deviceresult.AsyncWaitHandle.WaitOne();
-                container = device.EndOpenContainer(deviceresult);
-                deviceresult.AsyncWaitHandle.Close();
+                containerResult.AsyncWaitHandle.WaitOne();
+                container = device.EndOpenContainer(containerResult);
+                containerResult.AsyncWaitHandle.Close();
 
                 string path = Path.Combine(container.DisplayName, "Data/SavedGames/");
                 container.CreateDirectory(path);
 
                 Stream stream = container.OpenFile(path + "Sounds_" + slot + ".tea", FileMode.OpenOrCreate);
                 StreamReader reader = new StreamReader(stream);
-                string result = reader.ReadLine();
+                string song_name = reader.ReadLine();
                 reader.Close();
 
                 container.Dispose();
 
-                sound.PlayMusic(result);
+                sound.PlayMusic(song_name);
             }
             catch
             {                

@@ -69,7 +69,7 @@ namespace TEA
             }
             else
             {
-                pos.Y = height_offset + (float)map.pos.Y;
+                pos.Y = height_offset + map.pos.Y;
             }
         }
 
@@ -105,12 +105,12 @@ namespace TEA
                     }
                 }
 
-                Vector3 npc_pos = pos - camera.pos;
-                Vector3 play_pos = player.pos - camera.pos;
+                Vector3 structure_pos = pos - camera.pos;
+                Vector3 player_pos = player.pos - camera.pos;
 
                 if (pos.Z < 5 || pos.Z > size.Z - 5)
                 {
-                    if (Math.Abs(npc_pos.Z) > Math.Abs(play_pos.Z))
+                    if (Math.Abs(structure_pos.Z) > Math.Abs(player_pos.Z))
                     {
                         if (!isHidden)
                         {
@@ -120,7 +120,7 @@ namespace TEA
                 }
                 else if (pos.X < 5 || pos.X > size.X - 5)
                 {
-                    if (Math.Abs(npc_pos.X) > Math.Abs(play_pos.X))
+                    if (Math.Abs(structure_pos.X) > Math.Abs(player_pos.X))
                     {
                         if (!isHidden)
                         {

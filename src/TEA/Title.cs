@@ -118,13 +118,13 @@ namespace TEA
                 {
                     if (files[d].players != null && files[d].players.Count > 0)
                     {
-                        int ply = 0;
+                        int face = 0;
                         foreach (StarCrossII.Player s in files[d].players)
                         {
                             if (s.party_slot < 3)
                             {
-                                batch.Draw(window.faces[s.name], new Rectangle(64 + 64 * ply, 64 + (96) * d, 64, 64), Color.White);
-                                ply++;
+                                batch.Draw(window.faces[s.name], new Rectangle(64 + 64 * face, 64 + (96) * d, 64, 64), Color.White);
+                                face++;
                             }
                         }
                         font.Draw(batch, font.large, 352, (int)(64 + (96 * d)), (files[d].hoursSaved / 3600000) + ":" + (files[d].minutesSaved / 60000) + ":" + (files[d].secondsSaved / 1000));
