@@ -308,14 +308,14 @@ namespace StarCrossII
                         {
                             foreach (StarCross.StatusEffect s in p.statuses)
                             {
-                                foreach (string se in p.statusF)
+                                foreach (string se in p.savedStatuses)
                                 {
                                     if (s.name == se)
                                     { s.isInUse = true; }
                                 }
                             }
 
-                            p.statusF = null;
+                            p.savedStatuses = null;
                         }
 
                         if (techs.Count > 0)

@@ -22,7 +22,7 @@ namespace StarCrossII
         public int base_experience;
         public int needed_experience;
         public int defend;
-        public string[] statusF;
+        public string[] savedStatuses;
         public TEA.Equip weapon;
         public TEA.Equip armor;
         public TEA.Equip ring;
@@ -217,48 +217,48 @@ namespace StarCrossII
             this.last_direction = "Face_South";
             this.defend = 1;
 
-            System.IO.StreamReader file_read = new System.IO.StreamReader("Database/Player.txt");
+            System.IO.StreamReader reader = new System.IO.StreamReader("Database/Player.txt");
 
-            string[] word = file_read.ReadLine().Split('\t');
+            string[] word = reader.ReadLine().Split('\t');
 
             while (word[0] != handle)
-                word = file_read.ReadLine().Split('\t');
+                word = reader.ReadLine().Split('\t');
 
 
-            this.name = word[0].ToString();
-            this.hp = int.Parse(word[1].ToString(), System.Globalization.CultureInfo.InvariantCulture);
-            this.max_hp = int.Parse(word[2].ToString(), System.Globalization.CultureInfo.InvariantCulture);
-            this.mp = int.Parse(word[3].ToString(), System.Globalization.CultureInfo.InvariantCulture);
-            this.max_mp = int.Parse(word[4].ToString(), System.Globalization.CultureInfo.InvariantCulture);
+            this.name = word[0];
+            this.hp = int.Parse(word[1], System.Globalization.CultureInfo.InvariantCulture);
+            this.max_hp = int.Parse(word[2], System.Globalization.CultureInfo.InvariantCulture);
+            this.mp = int.Parse(word[3], System.Globalization.CultureInfo.InvariantCulture);
+            this.max_mp = int.Parse(word[4], System.Globalization.CultureInfo.InvariantCulture);
             this.max_sp = 100;
             this.sp = 25;
-            this.base_attack = int.Parse(word[5].ToString(), System.Globalization.CultureInfo.InvariantCulture);
-            this.base_defense = int.Parse(word[6].ToString(), System.Globalization.CultureInfo.InvariantCulture);
-            this.s_attack = int.Parse(word[7].ToString(), System.Globalization.CultureInfo.InvariantCulture);
-            this.s_defense = int.Parse(word[8].ToString(), System.Globalization.CultureInfo.InvariantCulture);
+            this.base_attack = int.Parse(word[5], System.Globalization.CultureInfo.InvariantCulture);
+            this.base_defense = int.Parse(word[6], System.Globalization.CultureInfo.InvariantCulture);
+            this.s_attack = int.Parse(word[7], System.Globalization.CultureInfo.InvariantCulture);
+            this.s_defense = int.Parse(word[8], System.Globalization.CultureInfo.InvariantCulture);
             this.resistance = int.Parse(word[9], System.Globalization.CultureInfo.InvariantCulture);
-            this.move_speed = float.Parse(word[10].ToString(), System.Globalization.CultureInfo.InvariantCulture);
-            this.movement_speed = (int)float.Parse(word[10].ToString(), System.Globalization.CultureInfo.InvariantCulture);
-            this.level = int.Parse(word[11].ToString(), System.Globalization.CultureInfo.InvariantCulture);
-            this.current_experience = int.Parse(word[12].ToString(), System.Globalization.CultureInfo.InvariantCulture);
-            this.needed_experience = int.Parse(word[13].ToString(), System.Globalization.CultureInfo.InvariantCulture);
+            this.move_speed = float.Parse(word[10], System.Globalization.CultureInfo.InvariantCulture);
+            this.movement_speed = (int)float.Parse(word[10], System.Globalization.CultureInfo.InvariantCulture);
+            this.level = int.Parse(word[11], System.Globalization.CultureInfo.InvariantCulture);
+            this.current_experience = int.Parse(word[12], System.Globalization.CultureInfo.InvariantCulture);
+            this.needed_experience = int.Parse(word[13], System.Globalization.CultureInfo.InvariantCulture);
             this.base_experience = this.needed_experience;
-            this.animation_path_walk = word[14].ToString();
-            this.figure_shot_path = word[16].ToString();
-            this.model_path = word[17].ToString();
-            this.weapon = new TEA.Equip(word[18].ToString());
-            this.armor = new TEA.Equip(word[19].ToString());
-            this.ring = new TEA.Equip(word[20].ToString());
-            this.necklace = new TEA.Equip(word[21].ToString());
+            this.animation_path_walk = word[14];
+            this.figure_shot_path = word[16];
+            this.model_path = word[17];
+            this.weapon = new TEA.Equip(word[18]);
+            this.armor = new TEA.Equip(word[19]);
+            this.ring = new TEA.Equip(word[20]);
+            this.necklace = new TEA.Equip(word[21]);
             this.skillName = word[22];
-            this.attack_sound = word[23].ToString();
+            this.attack_sound = word[23];
             this.battleBeginSounds = word[24].Split('#');
             this.offenseSounds = word[25].Split('#');
             this.defenseSounds = word[26].Split('#');
 
             this.rot.X = -0.2f;
             
-            file_read.Close();
+            reader.Close();
 
             this.accel = 0.25f;
             this.specialTimer = 3000;
@@ -552,17 +552,17 @@ namespace StarCrossII
                 }
 
             velocity *= .98f;
-            float vel = Vector3.Distance(velocity, Vector3.Zero);
+            float speed = Vector3.Distance(velocity, Vector3.Zero);
             if (specialOn && this.name == "Kayla Vault")
             {
-                if (vel > movement_speed + 3)
+                if (speed > movement_speed + 3)
                 {
                     velocity *= 0.9f;
                     return;
                 }
             }
             else    
-                if (vel > movement_speed)
+                if (speed > movement_speed)
                 {
                     velocity *= 0.9f;
                     return;
@@ -635,9 +635,9 @@ namespace StarCrossII
         {
             if (scene.on && scene.header[scene.phase] == "RotateCamera")
             {
-                float index = int.Parse(scene.text_1[scene.phase]);
+                float angle = int.Parse(scene.text_1[scene.phase]);
 
-                this.camera_angle = index;
+                this.camera_angle = angle;
 
                 rotation = Quaternion.Lerp(
                     rotation,
@@ -649,27 +649,27 @@ namespace StarCrossII
                         cameraRot.X) *
                     Quaternion.CreateFromAxisAngle(
                         new Vector3(0, -1, 0),
-                        index),
+                        angle),
                         0.05f);
 
                 camera.Update(this);
 
-                if (Math.Abs(Quaternion.Dot(rotation, Quaternion.CreateFromAxisAngle(new Vector3(0, -1, 0), index))) > 0.999f)
+                if (Math.Abs(Quaternion.Dot(rotation, Quaternion.CreateFromAxisAngle(new Vector3(0, -1, 0), angle))) > 0.999f)
                     scene.done_moving = true;
             }
 
             if (scene.on && scene.header[scene.phase] == "MoveCamera")
             {
-                Vector3 vector = this.pos + new Vector3(
+                Vector3 target = this.pos + new Vector3(
                     float.Parse(scene.text_1[scene.phase]),
                     float.Parse(scene.text_2[scene.phase]),
                     float.Parse(scene.text_3[scene.phase]));
 
-                camera.pos = Vector3.Lerp(camera.pos, vector + camera.staticPos, 0.05f);
+                camera.pos = Vector3.Lerp(camera.pos, target + camera.staticPos, 0.05f);
 
                 camera.UpdateForScene(camera.pos - camera.staticPos, camera.pos, this);
 
-                if (Vector3.Distance(camera.pos - camera.staticPos, vector) < 5)
+                if (Vector3.Distance(camera.pos - camera.staticPos, target) < 5)
                     scene.done_moving = true;
             }
         }

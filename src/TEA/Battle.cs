@@ -195,9 +195,9 @@ namespace TEA
             ref Main.CurrentState current_state,
             Menu menu, Sound sound, GraphicsDevice device, ArcLancer.Camera camera, Controller controller)
         {
-            KeyboardState g_currentKeyboardState = Keyboard.GetState();
+            KeyboardState keyboardState = Keyboard.GetState();
 
-            GamePadState currentState = GamePad.GetState(pIndex);
+            GamePadState gamePadState = GamePad.GetState(pIndex);
             #region Counters (Flashing Text)
             foreach (var c in counters)
             {
@@ -443,7 +443,7 @@ namespace TEA
                                 {
                                     if (status.isInUse && status.name == "Paralyze")
                                     {
-                                        System.Random r = new System.Random();
+                                        Random r = new Random();
                                         int choice = r.Next(4);
 
                                         if (choice < 3)
@@ -547,7 +547,7 @@ namespace TEA
                             {
                                 if (status.isInUse && status.name == "Paralyze")
                                 {
-                                    System.Random r = new System.Random();
+                                    Random r = new Random();
                                     int choice = r.Next(4);
 
                                     if (choice < 3)
@@ -594,7 +594,7 @@ namespace TEA
 
                 if (timer == 0)
                 {
-                    if (g_currentKeyboardState.IsKeyDown(Keys.Down) || currentState.DPad.Down == ButtonState.Pressed || currentState.ThumbSticks.Left.Y < -0.5f)
+                    if (keyboardState.IsKeyDown(Keys.Down) || gamePadState.DPad.Down == ButtonState.Pressed || gamePadState.ThumbSticks.Left.Y < -0.5f)
                     {
                         pos[layer].Y++;
 
@@ -651,7 +651,7 @@ namespace TEA
                         }
 
                     }
-                    if (g_currentKeyboardState.IsKeyDown(Keys.Up) || currentState.DPad.Up == ButtonState.Pressed || currentState.ThumbSticks.Left.Y > 0.5f)
+                    if (keyboardState.IsKeyDown(Keys.Up) || gamePadState.DPad.Up == ButtonState.Pressed || gamePadState.ThumbSticks.Left.Y > 0.5f)
                     {
                         pos[layer].Y--;
 
@@ -692,7 +692,7 @@ namespace TEA
                             }
                         }
                     }
-                    if (g_currentKeyboardState.IsKeyDown(Keys.Right) || currentState.DPad.Right == ButtonState.Pressed || currentState.ThumbSticks.Left.X > 0.5f)
+                    if (keyboardState.IsKeyDown(Keys.Right) || gamePadState.DPad.Right == ButtonState.Pressed || gamePadState.ThumbSticks.Left.X > 0.5f)
                     {
                         pos[layer].X++;
 
@@ -729,7 +729,7 @@ namespace TEA
                             }
                         }
                     }
-                    if (g_currentKeyboardState.IsKeyDown(Keys.Left) || currentState.DPad.Left == ButtonState.Pressed || currentState.ThumbSticks.Left.X < -0.5f)
+                    if (keyboardState.IsKeyDown(Keys.Left) || gamePadState.DPad.Left == ButtonState.Pressed || gamePadState.ThumbSticks.Left.X < -0.5f)
                     {
                         pos[layer].X--;
 
@@ -752,7 +752,7 @@ namespace TEA
                         }
                     }
 
-                    if (g_currentKeyboardState.IsKeyDown(Keys.Back) || currentState.Buttons.B == ButtonState.Pressed)
+                    if (keyboardState.IsKeyDown(Keys.Back) || gamePadState.Buttons.B == ButtonState.Pressed)
                     {
                         last_menu = "Main";
                         battle_menu_state = MenuState.main;
@@ -760,7 +760,7 @@ namespace TEA
                         pos[0].X = 0;
                         timer = 300;
                     }
-                    if (g_currentKeyboardState.IsKeyDown(Keys.Enter) || currentState.Buttons.A == ButtonState.Pressed)
+                    if (keyboardState.IsKeyDown(Keys.Enter) || gamePadState.Buttons.A == ButtonState.Pressed)
                     {
                         if (battle_menu_state == MenuState.target_select)
                         {
@@ -815,7 +815,6 @@ namespace TEA
                                             }
                                             if (techs[(int)pos[2].Y].areaEffect == true)
                                             {
-                                                int c = 0;
                                                 foreach (Enemy target in enemies)
                                                 {
                                                     if (target.hp > 0)
@@ -823,7 +822,6 @@ namespace TEA
                                                         target.animation_handle = aniHandle;
                                                         target.attack_timer = 500;
                                                     }
-                                                    c++;
                                                 }
                                             }
                                         }
@@ -1091,17 +1089,17 @@ namespace TEA
                                 }
                                 if (!comboButtonPressed)
                                 {
-                                    if (g_currentKeyboardState.IsKeyDown(
+                                    if (keyboardState.IsKeyDown(
                                         controller.windowsConfig[techs[(int)pos[2].Y].buttonCombos[0]]) ||
-                                        currentState.IsButtonDown(controller.config[techs[(int)pos[2].Y].buttonCombos[0]]))
+                                        gamePadState.IsButtonDown(controller.config[techs[(int)pos[2].Y].buttonCombos[0]]))
                                     {
                                         charge += 2;
                                         comboButtonPressed = true;
                                     }
                                 }
                                 if (comboButtonPressed 
-                                    && g_currentKeyboardState.IsKeyUp(controller.windowsConfig[techs[(int)pos[2].Y].buttonCombos[0]]) 
-                                    && currentState.IsButtonUp(controller.config[techs[(int)pos[2].Y].buttonCombos[0]]))
+                                    && keyboardState.IsKeyUp(controller.windowsConfig[techs[(int)pos[2].Y].buttonCombos[0]]) 
+                                    && gamePadState.IsButtonUp(controller.config[techs[(int)pos[2].Y].buttonCombos[0]]))
                                 {
                                     comboButtonPressed = false;
                                 }
@@ -1110,20 +1108,20 @@ namespace TEA
                             {
                                 if (!comboButtonPressed)
                                 {
-                                    if (g_currentKeyboardState.IsKeyDown(
+                                    if (keyboardState.IsKeyDown(
                                         controller.windowsConfig[techs[(int)pos[2].Y].buttonCombos[comboPhase]]) ||
-                                        currentState.IsButtonDown(controller.config[techs[(int)pos[2].Y].buttonCombos[comboPhase]]))
+                                        gamePadState.IsButtonDown(controller.config[techs[(int)pos[2].Y].buttonCombos[comboPhase]]))
                                     {
                                         comboButtonPressed = true;
                                         comboPhase++;
                                         charge += 15;
                                         sound.PlaySfx(techs[(int)pos[2].Y].attack_sound);
                                     }
-                                    else if (g_currentKeyboardState.GetPressedKeys().Length > 0 ||
-                                        currentState.IsButtonDown(controller.config["A"]) ||
-                                        currentState.IsButtonDown(controller.config["B"]) ||
-                                        currentState.IsButtonDown(controller.config["X"]) ||
-                                        currentState.IsButtonDown(controller.config["Y"]))
+                                    else if (keyboardState.GetPressedKeys().Length > 0 ||
+                                        gamePadState.IsButtonDown(controller.config["A"]) ||
+                                        gamePadState.IsButtonDown(controller.config["B"]) ||
+                                        gamePadState.IsButtonDown(controller.config["X"]) ||
+                                        gamePadState.IsButtonDown(controller.config["Y"]))
                                     {
                                         comboButtonPressed = true;
                                         comboPhase--;
@@ -1131,11 +1129,11 @@ namespace TEA
                                     }
                                 }
                                 if (comboButtonPressed
-                                    && g_currentKeyboardState.GetPressedKeys().Length <= 0 &&
-                                        currentState.IsButtonUp(controller.config["A"]) &&
-                                        currentState.IsButtonUp(controller.config["B"]) &&
-                                        currentState.IsButtonUp(controller.config["X"]) &&
-                                        currentState.IsButtonUp(controller.config["Y"]))
+                                    && keyboardState.GetPressedKeys().Length <= 0 &&
+                                        gamePadState.IsButtonUp(controller.config["A"]) &&
+                                        gamePadState.IsButtonUp(controller.config["B"]) &&
+                                        gamePadState.IsButtonUp(controller.config["X"]) &&
+                                        gamePadState.IsButtonUp(controller.config["Y"]))
                                 {
                                     comboButtonPressed = false;
                                 }
@@ -1150,9 +1148,9 @@ namespace TEA
                                 }
                                 if (!comboButtonPressed)
                                 {
-                                    if (g_currentKeyboardState.IsKeyDown(
+                                    if (keyboardState.IsKeyDown(
                                         controller.windowsConfig[techs[(int)pos[2].Y].buttonCombos[comboPhase]]) ||
-                                        currentState.IsButtonDown(controller.config[techs[(int)pos[2].Y].buttonCombos[comboPhase]]))
+                                        gamePadState.IsButtonDown(controller.config[techs[(int)pos[2].Y].buttonCombos[comboPhase]]))
                                     {
                                         comboButtonPressed = true;
                                         comboPhase++;
@@ -1162,22 +1160,22 @@ namespace TEA
                                         }
                                         charge += 3;
                                     }
-                                    else if (g_currentKeyboardState.GetPressedKeys().Length > 0 ||
-                                        currentState.IsButtonDown(controller.config["A"]) ||
-                                        currentState.IsButtonDown(controller.config["B"]) ||
-                                        currentState.IsButtonDown(controller.config["X"]) ||
-                                        currentState.IsButtonDown(controller.config["Y"]))
+                                    else if (keyboardState.GetPressedKeys().Length > 0 ||
+                                        gamePadState.IsButtonDown(controller.config["A"]) ||
+                                        gamePadState.IsButtonDown(controller.config["B"]) ||
+                                        gamePadState.IsButtonDown(controller.config["X"]) ||
+                                        gamePadState.IsButtonDown(controller.config["Y"]))
                                     {
                                         comboButtonPressed = true;
                                         charge -= 5;
                                     }
                                 }
                                 if (comboButtonPressed
-                                    && g_currentKeyboardState.GetPressedKeys().Length <= 0 &&
-                                        currentState.IsButtonUp(controller.config["A"]) &&
-                                        currentState.IsButtonUp(controller.config["B"]) &&
-                                        currentState.IsButtonUp(controller.config["X"]) &&
-                                        currentState.IsButtonUp(controller.config["Y"]))
+                                    && keyboardState.GetPressedKeys().Length <= 0 &&
+                                        gamePadState.IsButtonUp(controller.config["A"]) &&
+                                        gamePadState.IsButtonUp(controller.config["B"]) &&
+                                        gamePadState.IsButtonUp(controller.config["X"]) &&
+                                        gamePadState.IsButtonUp(controller.config["Y"]))
                                 {
                                     comboButtonPressed = false;
                                 }
@@ -1206,15 +1204,15 @@ namespace TEA
                             {
                                 if (!comboButtonPressed)
                                 {
-                                    if (g_currentKeyboardState.IsKeyDown(controller.windowsConfig["A"]) ||
-                                        currentState.IsButtonDown(controller.config["A"]))
+                                    if (keyboardState.IsKeyDown(controller.windowsConfig["A"]) ||
+                                        gamePadState.IsButtonDown(controller.config["A"]))
                                     {
                                         charge += 2;
                                         comboButtonPressed = true;
                                     }
                                 }
-                                if (comboButtonPressed && g_currentKeyboardState.IsKeyUp(controller.windowsConfig["A"])
-                                    && currentState.IsButtonUp(controller.config["A"]))
+                                if (comboButtonPressed && keyboardState.IsKeyUp(controller.windowsConfig["A"])
+                                    && gamePadState.IsButtonUp(controller.config["A"]))
                                 {
                                     comboButtonPressed = false;
                                 }
@@ -1268,22 +1266,22 @@ namespace TEA
                     {
                         int x = 0;
                         int y = 0;
-                        int ph = comboPhase - 1;
-                        if (ph >= 0)
+                        int lastPhase = comboPhase - 1;
+                        if (lastPhase >= 0)
                         {
-                            if (techs[(int)pos[2].Y].buttonCombos[ph] == "Y")
+                            if (techs[(int)pos[2].Y].buttonCombos[lastPhase] == "Y")
                             {
                                 y = -64;
                             }
-                            if (techs[(int)pos[2].Y].buttonCombos[ph] == "A")
+                            if (techs[(int)pos[2].Y].buttonCombos[lastPhase] == "A")
                             {
                                 y = 64;
                             }
-                            if (techs[(int)pos[2].Y].buttonCombos[ph] == "X")
+                            if (techs[(int)pos[2].Y].buttonCombos[lastPhase] == "X")
                             {
                                 x = -64;
                             }
-                            if (techs[(int)pos[2].Y].buttonCombos[ph] == "B")
+                            if (techs[(int)pos[2].Y].buttonCombos[lastPhase] == "B")
                             {
                                 x = 64;
                             }
@@ -1594,7 +1592,7 @@ namespace TEA
                 #region Enemy AI
                 if (fight_scene_timer == 0)
                 {
-                    System.Random r = new System.Random();
+                    Random r = new Random();
                     int whichMove = r.Next(enemies[active_turn_slot].moves.Length);
                     if (enemies[active_turn_slot].moves[whichMove] == "attack")
                     {
@@ -1864,20 +1862,20 @@ namespace TEA
                         }
                         #endregion
 
-                        System.Random r = new Random();
+                        Random r = new Random();
                         #region Item Rewards
                         foreach (Enemy ene in enemies)
                         {
                             if (ene.reward_item != null && ene.reward_item != "")
                             {
-                                int num = r.Next(100);
+                                int roll = r.Next(100);
                                 float drop = 0f;
                                 foreach (Player p in players)
                                 {
                                     drop += p.supportDrop;
                                 }
 
-                                if (num <= (40 * (1 + drop)))
+                                if (roll <= (40 * (1 + drop)))
                                 {
                                     total_items.Add(ene.reward_item);
                                     item_handler.Add(ene.reward_item, 1, items);
@@ -1902,7 +1900,7 @@ namespace TEA
                 #region Continue Button
                 if (timer == 0)
                 {
-                    if (g_currentKeyboardState.IsKeyDown(Keys.Enter) || currentState.Buttons.A == ButtonState.Pressed)
+                    if (keyboardState.IsKeyDown(Keys.Enter) || gamePadState.Buttons.A == ButtonState.Pressed)
                     {
                         pos[2].X++;
 
@@ -2109,19 +2107,19 @@ namespace TEA
                 new Rectangle(50, 0, 700, 480),
                 new Color(255, 255, 255));
                 int i = 0;
-                int weight = 0;
+                int page = 0;
 
                 if (pos[0].Y > 10)
-                    weight = 1;
+                    page = 1;
                 if (pos[0].Y > 21)
-                    weight = 2;
+                    page = 2;
                 if (pos[0].Y > 32)
-                    weight = 3;
+                    page = 3;
                 if (pos[0].Y > 43)
-                    weight = 4;
+                    page = 4;
 
-                int num = 11 * weight;
-                for (i = num; i <= (10 + num); i++)
+                int first = 11 * page;
+                for (i = first; i <= (10 + first); i++)
                 {
                     if (i < items.Count)
                     {
@@ -2129,22 +2127,22 @@ namespace TEA
                         {
                             batch.Draw(items[i].iconTex, new Vector2(
                         128,
-                        (96 + (32 * (i - (11 * weight))) - (384 * (int)(pos[1].Y / 11)))),
+                        (96 + (32 * (i - (11 * page))) - (384 * (int)(pos[1].Y / 11)))),
                         new Rectangle(0, 0, 32, 32),
                         Color.White, 0f, Vector2.Zero, iconHandler.scale, SpriteEffects.None, 0f);
                             if (items[i].for_battle == true)
                             {
                                 font.Draw(batch, font.medium, items[i].name, new Vector2(160,
-                            (96 + (32 * (i - (11 * weight))) - (384 * (int)(pos[1].Y / 11)))), 15);
+                            (96 + (32 * (i - (11 * page))) - (384 * (int)(pos[1].Y / 11)))), 15);
                                 font.Draw(batch, font.medium, "x" + items[i].quantity, new Vector2(160 + 192,
-                        (96 + (32 * (i - (11 * weight))) - (384 * (int)(pos[1].Y / 11)))));
+                        (96 + (32 * (i - (11 * page))) - (384 * (int)(pos[1].Y / 11)))));
                             }
                             if (items[i].for_battle == false)
                             {
                                 font.DrawGray(batch, font.medium, items[i].name, new Vector2(160,
-                            (96 + (32 * (i - (11 * weight))) - (384 * (int)(pos[1].Y / 11)))), 15);
+                            (96 + (32 * (i - (11 * page))) - (384 * (int)(pos[1].Y / 11)))), 15);
                                 font.DrawGray(batch, font.medium, "x" + items[i].quantity, new Vector2(160 + 192,
-                        (96 + (32 * (i - (11 * weight))) - (384 * (int)(pos[1].Y / 11)))));
+                        (96 + (32 * (i - (11 * page))) - (384 * (int)(pos[1].Y / 11)))));
                             }
                         }
                     }
@@ -2168,17 +2166,17 @@ namespace TEA
                     new Rectangle(50, 0, 700, 480),
                     new Color(255, 255, 255));
                 int i = 0;
-                int weight = 0;
+                int page = 0;
 
                 if (pos[0].Y > 10)
-                    weight = 1;
+                    page = 1;
                 if (pos[0].Y > 21)
-                    weight = 2;
+                    page = 2;
                 if (pos[0].Y > 32)
-                    weight = 3;
+                    page = 3;
 
-                int num = 11 * weight;
-                for (i = num; i <= (10 + num); i++)
+                int first = 11 * page;
+                for (i = first; i <= (10 + first); i++)
                 {
                     if (i < techs.Count)
                     {
@@ -2193,24 +2191,24 @@ namespace TEA
                         font.Draw(batch, font.medium, "Xp", new Vector2(96 + 416, 64));
 
                         font.Draw(batch, font.medium, techs[i].name, new Vector2(96,
-                        (96 + (32 * (i - (11 * weight))) - (384 * (int)(pos[1].Y / 11)))), 12);
+                        (96 + (32 * (i - (11 * page))) - (384 * (int)(pos[1].Y / 11)))), 12);
                         font.Draw(batch, font.medium, techs[i].sp_consumption + "", new Vector2(96 + 192,
-                        (96 + (32 * (i - (11 * weight))) - (384 * (int)(pos[1].Y / 11)))));
+                        (96 + (32 * (i - (11 * page))) - (384 * (int)(pos[1].Y / 11)))));
                         font.Draw(batch, font.medium, "+" + techs[i].attack_bonus, new Vector2(96 + 224,
-                        (96 + (32 * (i - (11 * weight))) - (384 * (int)(pos[1].Y / 11)))));
+                        (96 + (32 * (i - (11 * page))) - (384 * (int)(pos[1].Y / 11)))));
                         font.Draw(batch, font.medium, techs[i].element, new Vector2(96 + 288,
-                        (96 + (32 * (i - (11 * weight))) - (384 * (int)(pos[1].Y / 11)))));
+                        (96 + (32 * (i - (11 * page))) - (384 * (int)(pos[1].Y / 11)))));
                         font.Draw(batch, font.medium, techs[i].level + "", new Vector2(96 + 352,
-                        (96 + (32 * (i - (11 * weight))) - (384 * (int)(pos[1].Y / 11)))));
+                        (96 + (32 * (i - (11 * page))) - (384 * (int)(pos[1].Y / 11)))));
                         if (techs[i].level < 5)
                         {
                             font.Draw(batch, font.medium, techs[i].current_xp + "/" + techs[i].needed_xp, new Vector2(96 + 416,
-                        (96 + (32 * (i - (11 * weight))) - (384 * (int)(pos[1].Y / 11)))));
+                        (96 + (32 * (i - (11 * page))) - (384 * (int)(pos[1].Y / 11)))));
                         }
                         else
                         {
                             font.Draw(batch, font.medium, techs[i].current_xp + "/MAX", new Vector2(96 + 416,
-                        (96 + (32 * (i - (11 * weight))) - (384 * (int)(pos[1].Y / 11)))));
+                        (96 + (32 * (i - (11 * page))) - (384 * (int)(pos[1].Y / 11)))));
                         }
                     }
                 }
@@ -2233,17 +2231,17 @@ namespace TEA
                     new Rectangle(50, 0, 700, 480),
                     new Color(255, 255, 255));
                 int i = 0;
-                int weight = 0;
+                int page = 0;
 
                 if (pos[0].Y > 10)
-                    weight = 1;
+                    page = 1;
                 if (pos[0].Y > 21)
-                    weight = 2;
+                    page = 2;
                 if (pos[0].Y > 32)
-                    weight = 3;
+                    page = 3;
 
-                int num = 11 * weight;
-                for (i = num; i <= (10 + num); i++)
+                int first = 11 * page;
+                for (i = first; i <= (10 + first); i++)
                 {
                     if (i < magicks.Count)
                     {
@@ -2253,13 +2251,13 @@ namespace TEA
                         font.Draw(batch, font.medium, "Elem", new Vector2(240, 64));
 
                         font.Draw(batch, font.medium, magicks[i].name, new Vector2(32,
-                        (96 + (32 * (i - (11 * weight))) - (384 * (int)(pos[1].Y / 11)))), 12);
+                        (96 + (32 * (i - (11 * page))) - (384 * (int)(pos[1].Y / 11)))), 12);
                         font.Draw(batch, font.medium, magicks[i].sp_consumption + "", new Vector2(160,
-                        (96 + (32 * (i - (11 * weight))) - (384 * (int)(pos[1].Y / 11)))));
+                        (96 + (32 * (i - (11 * page))) - (384 * (int)(pos[1].Y / 11)))));
                         font.Draw(batch, font.medium, "+" + magicks[i].attack_bonus, new Vector2(192,
-                        (96 + (32 * (i - (11 * weight))) - (384 * (int)(pos[1].Y / 11)))));
+                        (96 + (32 * (i - (11 * page))) - (384 * (int)(pos[1].Y / 11)))));
                         font.Draw(batch, font.medium, magicks[i].element, new Vector2(240,
-                        (96 + (32 * (i - (11 * weight))) - (384 * (int)(pos[1].Y / 11)))));
+                        (96 + (32 * (i - (11 * page))) - (384 * (int)(pos[1].Y / 11)))));
                     }
                 }
                 if (pos[0].Y <= (magicks.Count - 1))

@@ -185,32 +185,32 @@ namespace TEA
         {
             aspect_ratio = (float)graphics.Viewport.Width / graphics.Viewport.Height;
             animations.Add("Main", new Animation(true, 60, new Vector2(0, 0), new Vector2(64, 64), 3));
-            System.IO.StreamReader store = new System.IO.StreamReader("Database/EnemySkill.txt");
-            string[] src = store.ReadLine().Split('\t');
-            while (src[0] != handle)
+            System.IO.StreamReader reader = new System.IO.StreamReader("Database/EnemySkill.txt");
+            string[] info = reader.ReadLine().Split('\t');
+            while (info[0] != handle)
             {
-                src = store.ReadLine().Split('\t');
+                info = reader.ReadLine().Split('\t');
             }
-            this.name = src[0];
-            this.description = src[1];
-            this.usage = int.Parse(src[2], System.Globalization.CultureInfo.InvariantCulture);
-            this.model_path = src[3];
-            this.level_required = int.Parse(src[4], System.Globalization.CultureInfo.InvariantCulture);
-            this.animation_handle = src[5];
-            this.attack_bonus = int.Parse(src[6], System.Globalization.CultureInfo.InvariantCulture);
-            this.sp_consumption = int.Parse(src[7], System.Globalization.CultureInfo.InvariantCulture);
-            this.for_battle = bool.Parse(src[9]);
-            this.for_menu = bool.Parse(src[8]);
-            this.areaEffect = bool.Parse(src[10]);
-            this.element = src[11];
-            this.fire = bool.Parse(src[12]);
-            this.water = bool.Parse(src[13]);
-            this.wind = bool.Parse(src[14]);
-            this.earth = bool.Parse(src[15]);
-            this.is_magick = bool.Parse(src[16]);
-            this.status = src[17];
-            this.attack_sound = src[18];
-            store.Close();
+            this.name = info[0];
+            this.description = info[1];
+            this.usage = int.Parse(info[2], System.Globalization.CultureInfo.InvariantCulture);
+            this.model_path = info[3];
+            this.level_required = int.Parse(info[4], System.Globalization.CultureInfo.InvariantCulture);
+            this.animation_handle = info[5];
+            this.attack_bonus = int.Parse(info[6], System.Globalization.CultureInfo.InvariantCulture);
+            this.sp_consumption = int.Parse(info[7], System.Globalization.CultureInfo.InvariantCulture);
+            this.for_battle = bool.Parse(info[9]);
+            this.for_menu = bool.Parse(info[8]);
+            this.areaEffect = bool.Parse(info[10]);
+            this.element = info[11];
+            this.fire = bool.Parse(info[12]);
+            this.water = bool.Parse(info[13]);
+            this.wind = bool.Parse(info[14]);
+            this.earth = bool.Parse(info[15]);
+            this.is_magick = bool.Parse(info[16]);
+            this.status = info[17];
+            this.attack_sound = info[18];
+            reader.Close();
             this.scene_time = 2000;
         }
     }

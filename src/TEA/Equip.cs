@@ -60,8 +60,8 @@ namespace TEA
                 this.stat_bonus = int.Parse(line[2], CultureInfo.InvariantCulture);
                 this.who_can_use = line[3];
                 this.type = line[4];
-                this.price_buy = int.Parse(line[5].ToString(), CultureInfo.InvariantCulture);
-                this.price_sell = int.Parse(line[6].ToString(), CultureInfo.InvariantCulture);
+                this.price_buy = int.Parse(line[5], CultureInfo.InvariantCulture);
+                this.price_sell = int.Parse(line[6], CultureInfo.InvariantCulture);
                 reader.Close();
             }
         }

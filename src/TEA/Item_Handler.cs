@@ -59,7 +59,7 @@ namespace TEA
         {
             boost = boost + 1;
             float powerBoost = (float)charge / 100;
-            int l = 0;
+            int change = 0;
             if (side_choice == 1) // player item
             {
                 if (items[item_slot].change_hp != 0)
@@ -74,8 +74,8 @@ namespace TEA
                         players[player_slot].hp = 0;
                         players[player_slot].bad_status = "KO";
                     }
-                    l = (int)(powerBoost * items[item_slot].change_hp);
-                    l = (int)(l * boost);
+                    change = (int)(powerBoost * items[item_slot].change_hp);
+                    change = (int)(change * boost);
                 }
                 if (items[item_slot].change_mp != 0)
                 {
@@ -88,8 +88,8 @@ namespace TEA
                     {
                         players[player_slot].mp = 0;
                     }
-                    l = (int)(powerBoost * items[item_slot].change_mp);
-                    l = (int)(l * boost);
+                    change = (int)(powerBoost * items[item_slot].change_mp);
+                    change = (int)(change * boost);
                 }
                 foreach (StatusEffect s in players[player_slot].statuses)
                 {
@@ -121,8 +121,8 @@ namespace TEA
                         enemies[player_slot].hp = 0;
                         enemies[player_slot].bad_status = "KO";
                     }
-                    l = (int)(powerBoost * items[item_slot].change_hp);
-                    l = (int)(l * boost);
+                    change = (int)(powerBoost * items[item_slot].change_hp);
+                    change = (int)(change * boost);
                 }
                 if (items[item_slot].change_mp != 0)
                 {
@@ -135,8 +135,8 @@ namespace TEA
                     {
                         enemies[player_slot].mp = 0;
                     }
-                    l = (int)(powerBoost * items[item_slot].change_mp);
-                    l = (int)(l * boost);
+                    change = (int)(powerBoost * items[item_slot].change_mp);
+                    change = (int)(change * boost);
                 }
                 foreach (StatusEffect s in enemies[player_slot].statuses)
                 {
@@ -151,7 +151,7 @@ namespace TEA
                 }
             }
             items[item_slot].quantity = items[item_slot].quantity - 1;
-            return l;
+            return change;
         }
 
         /*One or two files per game save*/
@@ -160,9 +160,9 @@ namespace TEA
             try
             {
                 // Begin the asynchronous operation to retrieve the device.
-                IAsyncResult async = StorageDevice.BeginShowSelector(PlayerIndex.One, null, null);
+                IAsyncResult selectorResult = StorageDevice.BeginShowSelector(PlayerIndex.One, null, null);
                 // Cause the application to wait until the asynchronous operation completes.
-                StorageDevice selectedDevice = StorageDevice.EndShowSelector(async);
+                StorageDevice selectedDevice = StorageDevice.EndShowSelector(selectorResult);
                 // Begin the asynchronous operation to open a connection to the storage device.
                 IAsyncResult asyncResult = selectedDevice.BeginOpenContainer(Main.storagePath, null, null);
                 // Cause the application to wait until the asynchronous operation completes.
@@ -197,9 +197,9 @@ namespace TEA
             try
             {
                 // Begin the asynchronous operation to retrieve the device.
-                IAsyncResult async = StorageDevice.BeginShowSelector(PlayerIndex.One, null, null);
+                IAsyncResult selectorResult = StorageDevice.BeginShowSelector(PlayerIndex.One, null, null);
                 // Cause the application to wait until the asynchronous operation completes.
-                StorageDevice selectedDevice = StorageDevice.EndShowSelector(async);
+                StorageDevice selectedDevice = StorageDevice.EndShowSelector(selectorResult);
                 // Begin the asynchronous operation to open a connection to the storage device.
                 IAsyncResult asyncResult = selectedDevice.BeginOpenContainer(Main.storagePath, null, null);
                 // Cause the application to wait until the asynchronous operation completes.

@@ -15,22 +15,22 @@ namespace TEA
             {
                 IAsyncResult asyncResult = StorageDevice.BeginShowSelector(Microsoft.Xna.Framework.PlayerIndex.One, null, null);
                 StorageDevice device = StorageDevice.EndShowSelector(asyncResult);
-                IAsyncResult deviceresult = device.BeginOpenContainer(Main.storagePath, null, null);
+                IAsyncResult containerResult = device.BeginOpenContainer(Main.storagePath, null, null);
 
-                deviceresult.AsyncWaitHandle.WaitOne();
-                container = device.EndOpenContainer(deviceresult);
-                deviceresult.AsyncWaitHandle.Close();
+                containerResult.AsyncWaitHandle.WaitOne();
+                container = device.EndOpenContainer(containerResult);
+                containerResult.AsyncWaitHandle.Close();
 
                 string path = Path.Combine(container.DisplayName, "Data/SavedGames/");
                 container.CreateDirectory(path);
 
                 Stream stream = container.CreateFile(path + "Magicks_" + slot + ".tea");
-                StreamWriter Writer = new StreamWriter(stream);
+                StreamWriter writer = new StreamWriter(stream);
                 foreach (Magick magick in magicks)
                 {
-                    Writer.WriteLine(magick.name);
+                    writer.WriteLine(magick.name);
                 }
-                Writer.Close();
+                writer.Close();
 
                 container.Dispose();
             }

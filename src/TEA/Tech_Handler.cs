@@ -16,26 +16,26 @@ namespace TEA
             {
                 IAsyncResult asyncResult = StorageDevice.BeginShowSelector(Microsoft.Xna.Framework.PlayerIndex.One, null, null);
                 StorageDevice device = StorageDevice.EndShowSelector(asyncResult);
-                IAsyncResult deviceresult = device.BeginOpenContainer(Main.storagePath, null, null);
+                IAsyncResult containerResult = device.BeginOpenContainer(Main.storagePath, null, null);
 
-                deviceresult.AsyncWaitHandle.WaitOne();
-                container = device.EndOpenContainer(deviceresult);
-                deviceresult.AsyncWaitHandle.Close();
+                containerResult.AsyncWaitHandle.WaitOne();
+                container = device.EndOpenContainer(containerResult);
+                containerResult.AsyncWaitHandle.Close();
 
                 string path = Path.Combine(container.DisplayName, "Data/SavedGames/");
                 container.CreateDirectory(path);
 
                 Stream stream = container.CreateFile(path + "Techs_" + slot + ".tea");
-                StreamWriter Writer = new StreamWriter(stream);
+                StreamWriter writer = new StreamWriter(stream);
                 foreach (Tech tech in techs)
                 {
-                    Writer.WriteLine(tech.name);
-                    Writer.WriteLine(tech.attack_bonus);
-                    Writer.WriteLine(tech.level);
-                    Writer.WriteLine(tech.current_xp);
-                    Writer.WriteLine(tech.needed_xp);
+                    writer.WriteLine(tech.name);
+                    writer.WriteLine(tech.attack_bonus);
+                    writer.WriteLine(tech.level);
+                    writer.WriteLine(tech.current_xp);
+                    writer.WriteLine(tech.needed_xp);
                 }
-                Writer.Close();
+                writer.Close();
                 
 
                 container.Dispose();
@@ -55,11 +55,11 @@ namespace TEA
             {
                 IAsyncResult asyncResult = StorageDevice.BeginShowSelector(Microsoft.Xna.Framework.PlayerIndex.One, null, null);
                 StorageDevice device = StorageDevice.EndShowSelector(asyncResult);
-                IAsyncResult deviceresult = device.BeginOpenContainer(Main.storagePath, null, null);
+                IAsyncResult containerResult = device.BeginOpenContainer(Main.storagePath, null, null);
 
-                deviceresult.AsyncWaitHandle.WaitOne();
-                container = device.EndOpenContainer(deviceresult);
-                deviceresult.AsyncWaitHandle.Close();
+                containerResult.AsyncWaitHandle.WaitOne();
+                container = device.EndOpenContainer(containerResult);
+                containerResult.AsyncWaitHandle.Close();
 
                 string path = Path.Combine(container.DisplayName, "Data/SavedGames/");
                 container.CreateDirectory(path);

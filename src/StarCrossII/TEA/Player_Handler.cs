@@ -56,9 +56,9 @@ namespace TEA
             try
             {
                 // Begin the asynchronous operation to retrieve the device.
-                IAsyncResult async = StorageDevice.BeginShowSelector(PlayerIndex.One, null, null);
+                IAsyncResult selectorResult = StorageDevice.BeginShowSelector(PlayerIndex.One, null, null);
                 // Cause the application to wait until the asynchronous operation completes.
-                StorageDevice selectedDevice = StorageDevice.EndShowSelector(async);
+                StorageDevice selectedDevice = StorageDevice.EndShowSelector(selectorResult);
                 // Begin the asynchronous operation to open a connection to the storage device.
                 IAsyncResult asyncResult = selectedDevice.BeginOpenContainer(Main.storagePath, null, null);
                 // Cause the application to wait until the asynchronous operation completes.
@@ -208,9 +208,9 @@ namespace TEA
             try
             {
                 // Begin the asynchronous operation to retrieve the device.
-                IAsyncResult async = StorageDevice.BeginShowSelector(PlayerIndex.One, null, null);
+                IAsyncResult selectorResult = StorageDevice.BeginShowSelector(PlayerIndex.One, null, null);
                 // Cause the application to wait until the asynchronous operation completes.
-                StorageDevice selectedDevice = StorageDevice.EndShowSelector(async);
+                StorageDevice selectedDevice = StorageDevice.EndShowSelector(selectorResult);
                 // Begin the asynchronous operation to open a connection to the storage device.
                 IAsyncResult asyncResult = selectedDevice.BeginOpenContainer(Main.storagePath, null, null);
                 // Cause the application to wait until the asynchronous operation completes.
@@ -245,7 +245,7 @@ namespace TEA
                         players[players.Count - 1].level = int.Parse(r.ReadLine(), System.Globalization.CultureInfo.InvariantCulture);
                         players[players.Count - 1].ap = int.Parse(r.ReadLine(), System.Globalization.CultureInfo.InvariantCulture);
                         players[players.Count - 1].max_ap = int.Parse(r.ReadLine(), System.Globalization.CultureInfo.InvariantCulture);
-                        players[players.Count - 1].statusF = r.ReadLine().Split(',');
+                        players[players.Count - 1].savedStatuses = r.ReadLine().Split(',');
                         string[] ab = r.ReadLine().Split(',');
                         if (ab != null && ab[0] != "")
                         {
