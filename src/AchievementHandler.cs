@@ -33,13 +33,13 @@ namespace StarCrossII
             try
             {
                 IAsyncResult result = StorageDevice.BeginShowSelector(PlayerIndex.One, null, null);
-                StorageDevice tempDevice = StorageDevice.EndShowSelector(result);
+                StorageDevice device = StorageDevice.EndShowSelector(result);
 
-                IAsyncResult temp = tempDevice.BeginOpenContainer(Main.storagePath, null, null);
-                temp.AsyncWaitHandle.WaitOne();
+                IAsyncResult containerResult = device.BeginOpenContainer(Main.storagePath, null, null);
+                containerResult.AsyncWaitHandle.WaitOne();
 
-                container = tempDevice.EndOpenContainer(temp);
-                temp.AsyncWaitHandle.Close();
+                container = device.EndOpenContainer(containerResult);
+                containerResult.AsyncWaitHandle.Close();
 
                 string path = Path.Combine(container.DisplayName, "Data/SavedGames/Achievements/");
                 container.CreateDirectory(path);
@@ -72,13 +72,13 @@ namespace StarCrossII
             try
             {
                 IAsyncResult result = StorageDevice.BeginShowSelector(PlayerIndex.One, null, null);
-                StorageDevice tempDevice = StorageDevice.EndShowSelector(result);
+                StorageDevice device = StorageDevice.EndShowSelector(result);
 
-                IAsyncResult temp = tempDevice.BeginOpenContainer(Main.storagePath, null, null);
-                temp.AsyncWaitHandle.WaitOne();
+                IAsyncResult containerResult = device.BeginOpenContainer(Main.storagePath, null, null);
+                containerResult.AsyncWaitHandle.WaitOne();
 
-                container = tempDevice.EndOpenContainer(temp);
-                temp.AsyncWaitHandle.Close();
+                container = device.EndOpenContainer(containerResult);
+                containerResult.AsyncWaitHandle.Close();
 
                 string path = Path.Combine(container.DisplayName, "Data/SavedGames/Achievements/");
                 container.CreateDirectory(path);

@@ -36,10 +36,10 @@ namespace StarCross
                 // Close the wait handle.
                 result.AsyncWaitHandle.Close();
 
-                string filename = Path.Combine(container.DisplayName, "Data/SavedGames/");
+                string path = Path.Combine(container.DisplayName, "Data/SavedGames/");
 
-                container.CreateDirectory(filename);
-                Stream file = container.CreateFile(filename + "Quests_" + slot + ".tea");
+                container.CreateDirectory(path);
+                Stream file = container.CreateFile(path + "Quests_" + slot + ".tea");
                 StreamWriter writer = new StreamWriter(file);
 
                 foreach (Quest quest in quests)
@@ -81,10 +81,10 @@ namespace StarCross
                 result.AsyncWaitHandle.Close();
 
 
-                string filename = Path.Combine(container.DisplayName, "Data/SavedGames/");
+                string path = Path.Combine(container.DisplayName, "Data/SavedGames/");
 
-                container.CreateDirectory(filename);
-                Stream file = container.OpenFile(filename + "Quests_" + slot + ".tea", FileMode.OpenOrCreate);
+                container.CreateDirectory(path);
+                Stream file = container.OpenFile(path + "Quests_" + slot + ".tea", FileMode.OpenOrCreate);
                 StreamReader reader = new StreamReader(file);
 
                 while (!reader.EndOfStream)

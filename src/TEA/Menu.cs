@@ -51,7 +51,7 @@ namespace TEA
 		public int hours_played;
 		public int minutes_played;
 		public int seconds_played;
-		public int milleseconds_played;
+		public int milliseconds_played;
 
 		public void UpdateTimer(GameTime gametime)
 		{
@@ -117,7 +117,7 @@ namespace TEA
 		{
 			//Capture our current keyboard and gamepad states
 			KeyboardState state = Keyboard.GetState();
-			GamePadState pStates = GamePad.GetState(pIndex);
+			GamePadState padState = GamePad.GetState(pIndex);
 
 			//Tick is pretty much a cooldown counter used so that you don't flip between many options when you 
 			//press the direction key or button. And also to fix up a putrid corner case on the equip menu
@@ -170,7 +170,7 @@ namespace TEA
 			if (timer == 0)
 			{
 				//Check to see if we want to scroll down
-				if (state.IsKeyDown(Keys.Down) || pStates.DPad.Down == ButtonState.Pressed || pStates.ThumbSticks.Left.Y < -.5f)
+				if (state.IsKeyDown(Keys.Down) || padState.DPad.Down == ButtonState.Pressed || padState.ThumbSticks.Left.Y < -.5f)
 				{
 					//Play a cursor sound
 					sound.PlaySfx(sound_cursor);
@@ -294,7 +294,7 @@ namespace TEA
 				}
 
 				//Check to see if we want to scroll up
-				if (state.IsKeyDown(Keys.Up) || pStates.DPad.Up == ButtonState.Pressed || pStates.ThumbSticks.Left.Y > .5f)
+				if (state.IsKeyDown(Keys.Up) || padState.DPad.Up == ButtonState.Pressed || padState.ThumbSticks.Left.Y > .5f)
 				{
 					//Play a cursor sound
 					sound.PlaySfx(sound_cursor);
@@ -322,7 +322,7 @@ namespace TEA
 				}
 
 				//Check to see if we want to scroll right
-				if (state.IsKeyDown(Keys.Right) || pStates.DPad.Right == ButtonState.Pressed || pStates.ThumbSticks.Left.X > .5f)
+				if (state.IsKeyDown(Keys.Right) || padState.DPad.Right == ButtonState.Pressed || padState.ThumbSticks.Left.X > .5f)
 				{
 					//Play a cursor sound
 					sound.PlaySfx(sound_cursor);
@@ -401,7 +401,7 @@ namespace TEA
 				}
 
 				//Check to see if we want to scroll left
-				if (state.IsKeyDown(Keys.Left) || pStates.DPad.Left == ButtonState.Pressed || pStates.ThumbSticks.Left.X < -.5f)
+				if (state.IsKeyDown(Keys.Left) || padState.DPad.Left == ButtonState.Pressed || padState.ThumbSticks.Left.X < -.5f)
 				{
 					//Play a cursor sound
 					sound.PlaySfx(sound_cursor);
@@ -428,7 +428,7 @@ namespace TEA
 				}
 
 				//We can't use 'X' to select anything, so we'll use 'Enter'
-				if (state.IsKeyDown(Keys.Enter) || pStates.Buttons.A == ButtonState.Pressed)
+				if (state.IsKeyDown(Keys.Enter) || padState.Buttons.A == ButtonState.Pressed)
 				{
 					//Play a sound to indicate we've pressed a button
 					sound.PlaySfx(sound_yes);
@@ -701,7 +701,7 @@ namespace TEA
 				}
 
 				//We use Backspace to cancel
-				if (state.IsKeyDown(Keys.Back) || pStates.Buttons.B == ButtonState.Pressed)
+				if (state.IsKeyDown(Keys.Back) || padState.Buttons.B == ButtonState.Pressed)
 				{
 					//Play sound indicating we've pressed the button
 					sound.PlaySfx(sound_no);
@@ -790,20 +790,20 @@ namespace TEA
 
         public Color GetHealth(float healthPercent)
         {
-            Color temp = new Color(150, 255, 150);
+            Color color = new Color(150, 255, 150);
             if (healthPercent > .6f && healthPercent <= 1)
             {
-                temp = new Color(150, 255, 150);
+                color = new Color(150, 255, 150);
             }
             if (healthPercent > .3f && healthPercent <= .6f)
             {
-                temp = new Color(255, 255, 150);
+                color = new Color(255, 255, 150);
             }
             if (healthPercent >= 0 && healthPercent <= .3f)
             {
-                temp = new Color(255, 150, 150);
+                color = new Color(255, 150, 150);
             }
-            return temp;
+            return color;
         }
 
 		public void Draw(SpriteBatch batch, Window window, Font font, Cursor cursor, List<Player> players, List<Item> items, List<Equip> equips, List<Tech> techs, List<Magick> magicks, Player_Handler player_handler, List<Achievement> achievements, AchievementHandler achievementHandler, SaveFile[] files, int[] event_handle, IconHandler iconHandler)
@@ -860,13 +860,13 @@ namespace TEA
 						font.Draw(batch, font.small, "Sp: " + players[i].sp + "%", new Vector2(352, 128 + (128 * i)));
 						font.Draw(batch, font.small, "Lv: " + players[i].level, new Vector2(352, 144 + (128 * i)));
 
-                        int temp = 0;
+                        int shown = 0;
                         foreach (StatusEffect status in players[i].statuses)
                         {
                             if (status.isInUse == true)
                             {
-                                status.Draw(batch, status.animation_tex_walk, new Vector2(352 + (192 * (i / 4)) + (32 * temp), 128 + (96 * (i) - (384 * (i / 4)))));
-                                temp++;
+                                status.Draw(batch, status.animation_tex_walk, new Vector2(352 + (192 * (i / 4)) + (32 * shown), 128 + (96 * (i) - (384 * (i / 4)))));
+                                shown++;
                             }
                         }
                     }
@@ -926,13 +926,13 @@ namespace TEA
 										font.Draw(batch, font.small, 448 + (192 * (player.party_slot / 4)), 144 + (96 * (player.party_slot) - (384 * (player.party_slot / 4))), "Hp: " + player.hp + " / " + (int)(player.max_hp + (player.max_hp * player.supportHp)), font.color);
 										font.Draw(batch, font.small, 448 + (192 * (player.party_slot / 4)), 160 + (96 * (player.party_slot) - (384 * (player.party_slot / 4))), "Ap: " + player.mp + " / " + (int)(player.max_mp + (player.max_mp * player.supportMp)), font.color);
 										font.Draw(batch, font.small, 448 + (192 * (player.party_slot / 4)), 176 + (96 * (player.party_slot) - (384 * (player.party_slot / 4))), "Lv: " + player.level, font.color);
-                    int temp = 0;
+                    int shown = 0;
                     foreach(StatusEffect status in player.statuses)
                     {
                         if (status.isInUse == true)
                         {
-                            status.Draw(batch, status.animation_tex_walk, new Vector2(384 + (192 * (player.party_slot / 4)) + (32 * temp), 128 + (96 * (player.party_slot) - (384 * (player.party_slot / 4)))));
-                            temp++;
+                            status.Draw(batch, status.animation_tex_walk, new Vector2(384 + (192 * (player.party_slot / 4)) + (32 * shown), 128 + (96 * (player.party_slot) - (384 * (player.party_slot / 4)))));
+                            shown++;
                         }
 				    }
 				}
@@ -941,39 +941,39 @@ namespace TEA
 				items = items.FindAll(i1 => i1.quantity > 0);
 
                 //Set the current range of the item list page
-                int temp2 = 0;
+                int page = 0;
 				if(pos[0].Y > 10)
 				{
-					temp2 = 1;
+					page = 1;
 				}
 				if(pos[0].Y > 21)
 				{
-					temp2 = 2;
+					page = 2;
 				}
                 if (pos[0].Y > 32)
                 {
-                    temp2 = 3;
+                    page = 3;
                 }
 
-				int temp3 = 11 * temp2;
-				for (int i = temp3; i <= temp3 + 10; i++)
+				int first = 11 * page;
+				for (int i = first; i <= first + 10; i++)
 				{
 					if (i < items.Count && items[i].quantity > 0)
 					{
 						batch.Draw(items[i].iconTex,
 							new Vector2(64f,
-								128 + 32 * (i - 11 * temp2) - 384 * ((int)pos[1].Y / 11)),
+								128 + 32 * (i - 11 * page) - 384 * ((int)pos[1].Y / 11)),
 							new Rectangle(0, 0, 32, 32), Color.White,
 							0f, new Vector2(16f, 16f), iconHandler.scale, SpriteEffects.None, 0f);
 						if(items[i].for_menu == true)
 						{
-							font.Draw(batch, font.medium, items[i].name, new Vector2(96, 128 + 32 * (i - 11 * temp2) - 384 * ((int)pos[1].Y / 11)), 13);
-							font.Draw(batch, font.medium, "x" +items[i].quantity, new Vector2(288, 128 + 32 * (i - 11 * temp2) - 384 * ((int)pos[1].Y / 11)));
+							font.Draw(batch, font.medium, items[i].name, new Vector2(96, 128 + 32 * (i - 11 * page) - 384 * ((int)pos[1].Y / 11)), 13);
+							font.Draw(batch, font.medium, "x" +items[i].quantity, new Vector2(288, 128 + 32 * (i - 11 * page) - 384 * ((int)pos[1].Y / 11)));
 						}
 						if(items[i].for_menu == false)
 						{
-							font.DrawGray(batch, font.medium, items[i].name, new Vector2(96, 128 + 32 * (i - 11 * temp2) - 384 * ((int)pos[1].Y / 11)), 13);
-							font.DrawGray(batch, font.medium, "x" + items[i].quantity, new Vector2(288, 128 + 32 * (i - 11 * temp2) - 384 * ((int)pos[1].Y / 11)));
+							font.DrawGray(batch, font.medium, items[i].name, new Vector2(96, 128 + 32 * (i - 11 * page) - 384 * ((int)pos[1].Y / 11)), 13);
+							font.DrawGray(batch, font.medium, "x" + items[i].quantity, new Vector2(288, 128 + 32 * (i - 11 * page) - 384 * ((int)pos[1].Y / 11)));
 						}
 					}
 				}
@@ -1091,49 +1091,49 @@ namespace TEA
 					//Set the current range of the tech list page
 					Color color1 = new Color(100, 100, 100);
 
-					int temp2 = 0;
+					int page = 0;
 					if (pos[0].Y > 10)
 					{
-						temp2 = 1;
+						page = 1;
 					}
 					if (pos[0].Y > 21)
 					{
-						temp2 = 2;
+						page = 2;
 					}
 					if (pos[0].Y > 32)
 					{
-						temp2 = 3;
+						page = 3;
 					}
 
-					int temp3 = 11 * temp2;
-					for (int i = temp3; i <= temp3 + 10; i++)
+					int first = 11 * page;
+					for (int i = first; i <= first + 10; i++)
 					{
 						if (i < techs.Count)
 						{
 							color1 = font.color;
 							if (techs[i].for_menu == true)
 							{
-								font.Draw(batch, font.small, techs[i].name, new Vector2(64, 160 + 32 * (i - 11 * temp2) - 384 * ((int)pos[1].Y / 11)), color1, 13);
-								font.Draw(batch, font.small, "" + techs[i].sp_consumption, new Vector2(224, 160 + 32 * (i - 11 * temp2) - 384 * ((int)pos[1].Y / 11)), color1);
-								font.Draw(batch, font.small, "+" + techs[i].attack_bonus, new Vector2(256, 160 + 32 * (i - 11 * temp2) - 384 * ((int)pos[1].Y / 11)), color1);
-								font.Draw(batch, font.small, "" + techs[i].element, new Vector2(320, 160 + 32 * (i - 11 * temp2) - 384 * ((int)pos[1].Y / 11)), color1);
-								font.Draw(batch, font.small, "" + techs[i].level, new Vector2(384, 160 + 32 * (i - 11 * temp2) - 384 * ((int)pos[1].Y / 11)), color1);
+								font.Draw(batch, font.small, techs[i].name, new Vector2(64, 160 + 32 * (i - 11 * page) - 384 * ((int)pos[1].Y / 11)), color1, 13);
+								font.Draw(batch, font.small, "" + techs[i].sp_consumption, new Vector2(224, 160 + 32 * (i - 11 * page) - 384 * ((int)pos[1].Y / 11)), color1);
+								font.Draw(batch, font.small, "+" + techs[i].attack_bonus, new Vector2(256, 160 + 32 * (i - 11 * page) - 384 * ((int)pos[1].Y / 11)), color1);
+								font.Draw(batch, font.small, "" + techs[i].element, new Vector2(320, 160 + 32 * (i - 11 * page) - 384 * ((int)pos[1].Y / 11)), color1);
+								font.Draw(batch, font.small, "" + techs[i].level, new Vector2(384, 160 + 32 * (i - 11 * page) - 384 * ((int)pos[1].Y / 11)), color1);
 							}
 							if (techs[i].for_menu == false || techs[i].isUltimate == true)
 							{
-								font.DrawGray(batch, font.small, techs[i].name, new Vector2(64, 160 + 32 * (i - 11 * temp2) - 384 * ((int)pos[1].Y / 11)), color1, 13);
-								font.DrawGray(batch, font.small, "" + techs[i].sp_consumption, new Vector2(224, 160 + 32 * (i - 11 * temp2) - 384 * ((int)pos[1].Y / 11)), color1);
-								font.DrawGray(batch, font.small, "+" + techs[i].attack_bonus, new Vector2(256, 160 + 32 * (i - 11 * temp2) - 384 * ((int)pos[1].Y / 11)), color1);
-								font.DrawGray(batch, font.small, "" + techs[i].element, new Vector2(320, 160 + 32 * (i - 11 * temp2) - 384 * ((int)pos[1].Y / 11)), color1);
-								font.DrawGray(batch, font.small, "" + techs[i].level, new Vector2(384, 160 + 32 * (i - 11 * temp2) - 384 * ((int)pos[1].Y / 11)), color1);
+								font.DrawGray(batch, font.small, techs[i].name, new Vector2(64, 160 + 32 * (i - 11 * page) - 384 * ((int)pos[1].Y / 11)), color1, 13);
+								font.DrawGray(batch, font.small, "" + techs[i].sp_consumption, new Vector2(224, 160 + 32 * (i - 11 * page) - 384 * ((int)pos[1].Y / 11)), color1);
+								font.DrawGray(batch, font.small, "+" + techs[i].attack_bonus, new Vector2(256, 160 + 32 * (i - 11 * page) - 384 * ((int)pos[1].Y / 11)), color1);
+								font.DrawGray(batch, font.small, "" + techs[i].element, new Vector2(320, 160 + 32 * (i - 11 * page) - 384 * ((int)pos[1].Y / 11)), color1);
+								font.DrawGray(batch, font.small, "" + techs[i].level, new Vector2(384, 160 + 32 * (i - 11 * page) - 384 * ((int)pos[1].Y / 11)), color1);
 							}
 							if (techs[i].level < 5)
 							{
-								font.Draw(batch, font.small, "" + techs[i].current_xp + "/" + techs[i].needed_xp, new Vector2(448, 160 + 32 * (i - 11 * temp2) - 384 * ((int)pos[1].Y / 11)), color1);
+								font.Draw(batch, font.small, "" + techs[i].current_xp + "/" + techs[i].needed_xp, new Vector2(448, 160 + 32 * (i - 11 * page) - 384 * ((int)pos[1].Y / 11)), color1);
 							}
 							else
 							{
-								font.Draw(batch, font.small, "" + techs[i].current_xp + "/MAX", new Vector2(448, 160 + 32 * (i - 11 * temp2) - 384 * ((int)pos[1].Y / 11)), color1);
+								font.Draw(batch, font.small, "" + techs[i].current_xp + "/MAX", new Vector2(448, 160 + 32 * (i - 11 * page) - 384 * ((int)pos[1].Y / 11)), color1);
 							}
 						}
 					}
@@ -1157,13 +1157,13 @@ namespace TEA
 						font.Draw(batch, font.small, 288 + (192 * (player.party_slot / 4)), 80 + (96 * (player.party_slot) - (384 * (player.party_slot / 4))), "Hp: " + player.hp + " / " + (int)(player.max_hp + (player.max_hp * player.supportHp)), font.color);
 						font.Draw(batch, font.small, 288 + (192 * (player.party_slot / 4)), 96 + (96 * (player.party_slot) - (384 * (player.party_slot / 4))), "Ap: " + player.mp + " / " + (int)(player.max_mp + (player.max_mp * player.supportMp)), font.color);
 						font.Draw(batch, font.small, 288 + (192 * (player.party_slot / 4)), 112 + (96 * (player.party_slot) - (384 * (player.party_slot / 4))), "Lv: " + player.level, font.color);
-                        int temp = 0;
+                        int shown = 0;
                         foreach (StatusEffect status in player.statuses)
                         {
                             if (status.isInUse == true)
                             {
-                                status.Draw(batch, status.animation_tex_walk, new Vector2(448 + (192 * (player.party_slot / 4)) + (32 * temp), 128 + (96 * (player.party_slot) - (384 * (player.party_slot / 4)))));
-                                temp++;
+                                status.Draw(batch, status.animation_tex_walk, new Vector2(448 + (192 * (player.party_slot / 4)) + (32 * shown), 128 + (96 * (player.party_slot) - (384 * (player.party_slot / 4)))));
+                                shown++;
                             }
                         }
                     }
@@ -1183,37 +1183,37 @@ namespace TEA
 				font.Draw(batch, font.medium, "Ep", new Vector2(288, 96), 13);
 				font.Draw(batch, font.medium, "State", new Vector2(384, 96), 13);
 
-				int temp2 = 0;
+				int page = 0;
 				if (pos[0].Y > 10)
 				{
-					temp2 = 1;
+					page = 1;
 				}
 				if (pos[0].Y > 21)
 				{
-					temp2 = 2;
+					page = 2;
 				}
 				if (pos[0].Y > 32)
 				{
-					temp2 = 3;
+					page = 3;
 				}
 
-				int temp3 = 11 * temp2;
+				int first = 11 * page;
                 
                 if(players[(int)pos[0].X].supportAbilities.Count > 0)
                 {
-                    for (int i = temp3; i <= temp3 + 10; i++)
+                    for (int i = first; i <= first + 10; i++)
 				{
 					if (i < players[(int)pos[0].X].supportAbilities.Count)
 					{
-						font.Draw(batch, font.medium, players[(int)pos[0].X].supportAbilities[i].name, new Vector2(96, 128 + 32 * (i -11 * temp2) - 384 * ((int)pos[1].Y / 11)), 13);
-						font.Draw(batch, font.medium, "" + players[(int)pos[0].X].supportAbilities[i].cost, new Vector2(288, 128 + 32 * (i - 11 * temp2) - 384 * ((int)pos[1].Y / 11)), 13);
+						font.Draw(batch, font.medium, players[(int)pos[0].X].supportAbilities[i].name, new Vector2(96, 128 + 32 * (i -11 * page) - 384 * ((int)pos[1].Y / 11)), 13);
+						font.Draw(batch, font.medium, "" + players[(int)pos[0].X].supportAbilities[i].cost, new Vector2(288, 128 + 32 * (i - 11 * page) - 384 * ((int)pos[1].Y / 11)), 13);
 						if (players[(int)pos[0].X].supportAbilities[i].isEquipped == true)
 						{
-							font.Draw(batch, font.medium, "In Use", new Vector2(384, 128 + 32 * (i - 11 * temp2) - 384 * ((int)pos[1].Y / 11)));
+							font.Draw(batch, font.medium, "In Use", new Vector2(384, 128 + 32 * (i - 11 * page) - 384 * ((int)pos[1].Y / 11)));
 						}
 						else
 						{
-							font.Draw(batch, font.medium, "Disabled", new Vector2(384, 128 + 32 * (i - 11 * temp2) - 384 * ((int)pos[1].Y / 11)));
+							font.Draw(batch, font.medium, "Disabled", new Vector2(384, 128 + 32 * (i - 11 * page) - 384 * ((int)pos[1].Y / 11)));
 						}
 					}
 				}
@@ -1248,39 +1248,39 @@ namespace TEA
 					//Set the current range of the magick list page
 					Color color1 = new Color(100, 100, 100);
 
-					int temp2 = 0;
+					int page = 0;
 					if (pos[0].Y > 10)
 					{
-						temp2 = 1;
+						page = 1;
 					}
 					if (pos[0].Y > 21)
 					{
-						temp2 = 2;
+						page = 2;
 					}
 					if (pos[0].Y > 32)
 					{
-						temp2 = 3;
+						page = 3;
 					}
 
-					int temp3 = 11 * temp2;
-					for (int i = temp3; i <= temp3 + 10; i++)
+					int first = 11 * page;
+					for (int i = first; i <= first + 10; i++)
 					{
 						if (i < magicks.Count)
 						{
 							color1 = font.color;
 							if (magicks[i].for_menu == true)
 							{
-								font.Draw(batch, font.medium, magicks[i].name, new Vector2(32, 96 + (32 * (i - 11 * temp2)) - 384 * ((int)pos[1].Y / 11)), color1, 13);
-								font.Draw(batch, font.medium, "" + magicks[i].sp_consumption, new Vector2(160, 96 + (32 * (i - 11 * temp2)) - 384 * ((int)pos[1].Y / 11)), color1);
-								font.Draw(batch, font.medium, "+" + magicks[i].attack_bonus, new Vector2(192, 96 + (32 * (i - 11 * temp2)) - 384 * ((int)pos[1].Y / 11)), color1);
-								font.Draw(batch, font.medium, "" + magicks[i].element, new Vector2(240, 96 + (32 * (i - 11 * temp2)) - 384 * ((int)pos[1].Y / 11)), color1);
+								font.Draw(batch, font.medium, magicks[i].name, new Vector2(32, 96 + (32 * (i - 11 * page)) - 384 * ((int)pos[1].Y / 11)), color1, 13);
+								font.Draw(batch, font.medium, "" + magicks[i].sp_consumption, new Vector2(160, 96 + (32 * (i - 11 * page)) - 384 * ((int)pos[1].Y / 11)), color1);
+								font.Draw(batch, font.medium, "+" + magicks[i].attack_bonus, new Vector2(192, 96 + (32 * (i - 11 * page)) - 384 * ((int)pos[1].Y / 11)), color1);
+								font.Draw(batch, font.medium, "" + magicks[i].element, new Vector2(240, 96 + (32 * (i - 11 * page)) - 384 * ((int)pos[1].Y / 11)), color1);
 							}
 							if (magicks[i].for_menu == false)
 							{
-								font.DrawGray(batch, font.medium, magicks[i].name, new Vector2(32, 96 + (32 * (i - 11 * temp2)) - 384 * ((int)pos[1].Y / 11)), color1, 13);
-								font.DrawGray(batch, font.medium, "" + magicks[i].sp_consumption, new Vector2(160, 96 + (32 * (i - 11 * temp2)) - 384 * ((int)pos[1].Y / 11)), color1);
-								font.DrawGray(batch, font.medium, "+" + magicks[i].attack_bonus, new Vector2(192, 96 + (32 * (i - 11 * temp2)) - 384 * ((int)pos[1].Y / 11)), color1);
-								font.DrawGray(batch, font.medium, "" + magicks[i].element, new Vector2(240, 96 + (32 * (i - 11 * temp2)) - 384 * ((int)pos[1].Y / 11)), color1);
+								font.DrawGray(batch, font.medium, magicks[i].name, new Vector2(32, 96 + (32 * (i - 11 * page)) - 384 * ((int)pos[1].Y / 11)), color1, 13);
+								font.DrawGray(batch, font.medium, "" + magicks[i].sp_consumption, new Vector2(160, 96 + (32 * (i - 11 * page)) - 384 * ((int)pos[1].Y / 11)), color1);
+								font.DrawGray(batch, font.medium, "+" + magicks[i].attack_bonus, new Vector2(192, 96 + (32 * (i - 11 * page)) - 384 * ((int)pos[1].Y / 11)), color1);
+								font.DrawGray(batch, font.medium, "" + magicks[i].element, new Vector2(240, 96 + (32 * (i - 11 * page)) - 384 * ((int)pos[1].Y / 11)), color1);
 							}
 						}
 					}
@@ -1304,13 +1304,13 @@ namespace TEA
 						font.Draw(batch, font.small, 288 + (192 * (player.party_slot / 4)), 80 + (96 * (player.party_slot) - (384 * (player.party_slot / 4))), "Hp: " + player.hp + " / " + player.max_hp, font.color);
 						font.Draw(batch, font.small, 288 + (192 * (player.party_slot / 4)), 96 + (96 * (player.party_slot) - (384 * (player.party_slot / 4))), "Ap: " + player.mp + " / " + player.max_mp, font.color);
 						font.Draw(batch, font.small, 288 + (192 * (player.party_slot / 4)), 112 + (96 * (player.party_slot) - (384 * (player.party_slot / 4))), "Lv: " + player.level, font.color);
-                        int temp = 0;
+                        int shown = 0;
                         foreach (StatusEffect status in player.statuses)
                         {
                             if (status.isInUse == true)
                             {
-                                status.Draw(batch, status.animation_tex_walk, new Vector2(448 + (192 * (player.party_slot / 4)) + (32 * temp), 128 + (96 * (player.party_slot) - (384 * (player.party_slot / 4)))));
-                                temp++;
+                                status.Draw(batch, status.animation_tex_walk, new Vector2(448 + (192 * (player.party_slot / 4)) + (32 * shown), 128 + (96 * (player.party_slot) - (384 * (player.party_slot / 4)))));
+                                shown++;
                             }
                         }
                     }
@@ -1324,13 +1324,13 @@ namespace TEA
                 {
                     if (files[i].players != null && files[i].players.Count > 0)
                     {
-                        int temp = 0;
+                        int face = 0;
                         foreach (Player player in files[i].players)
                         {
                             if (player.party_slot < 3)
                             {
-                                batch.Draw(window.faces[player.name], new Rectangle(64 + (64 * temp), 64 + (96 * i), 64, 64), Color.White);
-                                temp++;
+                                batch.Draw(window.faces[player.name], new Rectangle(64 + (64 * face), 64 + (96 * i), 64, 64), Color.White);
+                                face++;
                             }
                         }
 						font.Draw(batch, font.large, 352, 64 + (96 * i), "" + (files[i].hoursSaved / 3600000) + ":" + (files[i].minutesSaved / 60000) + ":" + (files[i].secondsSaved / 1000));
@@ -1379,47 +1379,47 @@ namespace TEA
 
 				Color color1 = new Color(100, 100, 100);
 
-				int temp2 = 0;
+				int page = 0;
 				if (pos[0].Y > 10)
 				{
-					temp2 = 1;
+					page = 1;
 				}
 				if (pos[0].Y > 21)
 				{
-					temp2 = 2;
+					page = 2;
 				}
 				if (pos[0].Y > 32)
 				{
-					temp2 = 3;
+					page = 3;
 				}
 
-				int temp3 = 11 * temp2;
-				for (int i = temp3; i <= temp3 + 10; i++)
+				int first = 11 * page;
+				for (int i = first; i <= first + 10; i++)
 				{
 					if (i < achievements.Count)
 					{
 						color1 = font.color;
-						font.Draw(batch, font.medium, achievements[i].handle, new Vector2(128, 160 + 36 * (i - 11 * temp2) - 384 * ((int)pos[1].Y / 11)), color1, 13);
+						font.Draw(batch, font.medium, achievements[i].handle, new Vector2(128, 160 + 36 * (i - 11 * page) - 384 * ((int)pos[1].Y / 11)), color1, 13);
 						if(achievements[i].isUnlocked)
 						{
 							batch.Draw(achievements[i].tex,
 								new Vector2(80,
-									176 + 36 * (i - 11 * temp2) - 384 * ((int)pos[1].Y / 11)),
+									176 + 36 * (i - 11 * page) - 384 * ((int)pos[1].Y / 11)),
 								new Rectangle(0, 0, achievements[i].tex.Width, achievements[i].tex.Height), Color.White,
 								0f, new Vector2(16f, 16f), iconHandler.scale, SpriteEffects.None, 0f);
-							font.Draw(batch, font.medium, "Unlocked!", new Vector2(416, 160 + 36 * (i - 11 * temp2) - 384 * ((int)pos[1].Y / 11)), color1);
+							font.Draw(batch, font.medium, "Unlocked!", new Vector2(416, 160 + 36 * (i - 11 * page) - 384 * ((int)pos[1].Y / 11)), color1);
 						}
 						else
 						{
-							batch.Draw(achievements[i].mysteryTex, new Vector2(64, 160 + 36 * (i - 11 * temp2) - 384 * ((int)pos[1].Y / 11)), Color.White);
+							batch.Draw(achievements[i].mysteryTex, new Vector2(64, 160 + 36 * (i - 11 * page) - 384 * ((int)pos[1].Y / 11)), Color.White);
 
 							if(achievements[i].variable > 0)
 							{
-								font.DrawGray(batch, font.medium, ((int)((100f / achievements[i].variableGoal) * achievements[i].variable)) + "%", new Vector2(416, 160 + 36 * (i - 11 * temp2) - 384 * ((int)pos[1].Y / 11)), color1);
+								font.DrawGray(batch, font.medium, ((int)((100f / achievements[i].variableGoal) * achievements[i].variable)) + "%", new Vector2(416, 160 + 36 * (i - 11 * page) - 384 * ((int)pos[1].Y / 11)), color1);
 							}
 							else
 							{
-								font.DrawGray(batch, font.medium, "0%", new Vector2(416, 160 + 36 * (i - 11 * temp2) - 384 * ((int)pos[1].Y / 11)), color1);
+								font.DrawGray(batch, font.medium, "0%", new Vector2(416, 160 + 36 * (i - 11 * page) - 384 * ((int)pos[1].Y / 11)), color1);
 							}
 						}
 					}

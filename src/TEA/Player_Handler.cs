@@ -92,39 +92,39 @@ namespace TEA
                     w.WriteLine(p.level);
                     w.WriteLine(p.ap);
                     w.WriteLine(p.max_ap);
-                    string st = null;
+                    string statusList = null;
                     foreach (StatusEffect e in p.statuses)
                     {
                         if (e.isInUse == true)
                         {
-                            st = st + e.name + ",";
+                            statusList = statusList + e.name + ",";
                         }
                     }
-                    if (st != null)
+                    if (statusList != null)
                     {
-                        st = st.Substring(0, st.Length - 1);
+                        statusList = statusList.Substring(0, statusList.Length - 1);
                     }
-                    w.WriteLine(st);
-                    string ab = null;
+                    w.WriteLine(statusList);
+                    string supportList = null;
                     foreach (SupportAbility sp in p.supportAbilities)
                     {
-                        ab = ab + sp.name + ",";
+                        supportList = supportList + sp.name + ",";
                     }
-                    if (ab != null)
+                    if (supportList != null)
                     {
-                        ab = ab.Substring(0, ab.Length - 1);
+                        supportList = supportList.Substring(0, supportList.Length - 1);
                     }
-                    w.WriteLine(ab);
-                    ab = null;
+                    w.WriteLine(supportList);
+                    supportList = null;
                     foreach (SupportAbility sp in p.supportAbilities)
                     {
-                        ab = ab + sp.isEquipped + ",";
+                        supportList = supportList + sp.isEquipped + ",";
                     }
-                    if (ab != null)
+                    if (supportList != null)
                     {
-                        ab = ab.Substring(0, ab.Length - 1);
+                        supportList = supportList.Substring(0, supportList.Length - 1);
                     }
-                    w.WriteLine(ab);
+                    w.WriteLine(supportList);
                     w.WriteLine(p.weapon.name);
                     w.WriteLine(p.armor.name);
                     w.WriteLine(p.ring.name);
@@ -154,39 +154,39 @@ namespace TEA
                     w.WriteLine(p.level);
                     w.WriteLine(p.ap);
                     w.WriteLine(p.max_ap);
-                    string st = null;
+                    string statusList = null;
                     foreach (StatusEffect e in p.statuses)
                     {
                         if (e.isInUse == true)
                         {
-                            st = st + e.name + ",";
+                            statusList = statusList + e.name + ",";
                         }
                     }
-                    if (st != null)
+                    if (statusList != null)
                     {
-                        st = st.Substring(0, st.Length - 1);
+                        statusList = statusList.Substring(0, statusList.Length - 1);
                     }
-                    w.WriteLine(st);
-                    string ab = null;
+                    w.WriteLine(statusList);
+                    string supportList = null;
                     foreach (SupportAbility sp in p.supportAbilities)
                     {
-                        ab = ab + sp.name + ",";
+                        supportList = supportList + sp.name + ",";
                     }
-                    if (ab != null)
+                    if (supportList != null)
                     {
-                        ab = ab.Substring(0, ab.Length - 1);
+                        supportList = supportList.Substring(0, supportList.Length - 1);
                     }
-                    w.WriteLine(ab);
-                    ab = null;
+                    w.WriteLine(supportList);
+                    supportList = null;
                     foreach (SupportAbility sp in p.supportAbilities)
                     {
-                        ab = ab + sp.isEquipped + ",";
+                        supportList = supportList + sp.isEquipped + ",";
                     }
-                    if (ab != null)
+                    if (supportList != null)
                     {
-                        ab = ab.Substring(0, ab.Length - 1);
+                        supportList = supportList.Substring(0, supportList.Length - 1);
                     }
-                    w.WriteLine(ab);
+                    w.WriteLine(supportList);
                     w.WriteLine(p.weapon.name);
                     w.WriteLine(p.armor.name);
                     w.WriteLine(p.ring.name);
@@ -246,20 +246,20 @@ namespace TEA
                         players[players.Count - 1].ap = int.Parse(r.ReadLine(), System.Globalization.CultureInfo.InvariantCulture);
                         players[players.Count - 1].max_ap = int.Parse(r.ReadLine(), System.Globalization.CultureInfo.InvariantCulture);
                         players[players.Count - 1].savedStatuses = r.ReadLine().Split(',');
-                        string[] ab = r.ReadLine().Split(',');
-                        if (ab != null && ab[0] != "")
+                        string[] supportList = r.ReadLine().Split(',');
+                        if (supportList != null && supportList[0] != "")
                         {
-                            foreach (string support in ab)
+                            foreach (string support in supportList)
                             {
                                 players[players.Count - 1].supportAbilities.Add(new SupportAbility(support));
                             }
                         }
-                        ab = r.ReadLine().Split(',');
-                        if (ab != null && ab[0] != "")
+                        supportList = r.ReadLine().Split(',');
+                        if (supportList != null && supportList[0] != "")
                         {
-                            for (int j = 0; j < ab.Length; j++)
+                            for (int j = 0; j < supportList.Length; j++)
                             {
-                                players[players.Count - 1].supportAbilities[j].isEquipped = bool.Parse(ab[j]);
+                                players[players.Count - 1].supportAbilities[j].isEquipped = bool.Parse(supportList[j]);
                             }
                         }
                         players[players.Count - 1].weapon = new Equip(r.ReadLine());

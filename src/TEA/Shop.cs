@@ -265,7 +265,6 @@ namespace TEA
         }
         public void Draw(SpriteBatch batch, GameTime gametime, SpaceAdventure.Font font, Menu menu, Cursor cursor, List<Item> main_items, List<Equip> main_equips, List<StarCrossII.Player> players)
         {
-            Color darkblue = new Color(100, 100, 100);
             int page_indicator = 0;
             if (this.pos.Y > 10)
                 page_indicator = 1;
@@ -402,28 +401,28 @@ namespace TEA
             }
             cursor.Draw(batch, 200, 32, new Vector2(96, 96 + 32 * pos.Y - 352 * (int)(pos.Y / 11)));
         }
-        public List<Item> Buy(string item_name, int x, List<Item> main_items, Item_Handler handler, ref int gems)
+        public List<Item> Buy(string item_name, int x, List<Item> main_items, Item_Handler handler, ref int gold)
         {
             handler.Add(item_name, 1, main_items);
-            gems -= this.items[x].price_buy;
+            gold -= this.items[x].price_buy;
             return main_items;
         }
-        public List<Item> Sell(string item_name, int x, List<Item> main_items, Item_Handler handler, ref int gems)
+        public List<Item> Sell(string item_name, int x, List<Item> main_items, Item_Handler handler, ref int gold)
         {
             main_items[x].quantity -= 1;
-            gems += main_items[x].price_sell;
+            gold += main_items[x].price_sell;
             return main_items;
         }
-        public List<Equip> Buy(string item_name, int x, List<Equip> main_items, Equipment_Handler handler, ref int gems)
+        public List<Equip> Buy(string item_name, int x, List<Equip> main_items, Equipment_Handler handler, ref int gold)
         {
             handler.Add(main_items, item_name, 1);
-            gems -= this.equips[x].price_buy;
+            gold -= this.equips[x].price_buy;
             return main_items;
         }
-        public List<Equip> Sell(string item_name, int x, List<Equip> main_items, Equipment_Handler handler, ref int gems)
+        public List<Equip> Sell(string item_name, int x, List<Equip> main_items, Equipment_Handler handler, ref int gold)
         {
             main_items[x].quantity -= 1;
-            gems += main_items[x].price_sell;
+            gold += main_items[x].price_sell;
             return main_items;
         }
         public List<Quest> Complete(string quest_name, int x, List<Quest> main_quests, Menu menu)
