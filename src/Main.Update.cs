@@ -240,7 +240,7 @@ namespace StarCrossII
                     if (percentLoaded == 9)//minigame
                     {
                         miniGameSystem.Load((int)title.pos.Y, ref container, deviceManager, ref miniGameSpaceShip.missions, ref miniGameSpaceShip.menu,
-                        ref miniGameSpaceShip.storem_Ships, ref miniGameSpaceShip.mails, ref miniGameSpaceShip.m_Ships);
+                        ref miniGameSpaceShip.storeShips, ref miniGameSpaceShip.mails, ref miniGameSpaceShip.m_Ships);
                     }
                     if (percentLoaded == 10)//sound
                     { sound_handler.Load(sound, (int)title.pos.Y, deviceManager, ref container); }

@@ -31,7 +31,7 @@ namespace SpaceAdventure
         public m_Menu menu;
         public List<m_Mission> missions = new List<m_Mission>();
         public List<m_Ship> m_Ships = new List<m_Ship>();
-        public List<m_Ship> storem_Ships = new List<m_Ship>();
+        public List<m_Ship> storeShips = new List<m_Ship>();
         public List<m_Mail> mails = new List<m_Mail>();
         // The save system that keeps the simulator's credits and chosen ship
         public System system;
@@ -61,7 +61,7 @@ namespace SpaceAdventure
             foreach (string name in Names("Ship"))
             {
                 m_Ship s = new m_Ship(name);
-                (s.price == 0 ? m_Ships : storem_Ships).Add(s);
+                (s.price == 0 ? m_Ships : storeShips).Add(s);
             }
             foreach (string name in Names("Mail"))
                 mails.Add(new m_Mail(name));

@@ -44,61 +44,61 @@ namespace SpaceAdventure
             {
                 IAsyncResult asyncResult = StorageDevice.BeginShowSelector(PlayerIndex.One, null, null);
                 StorageDevice device = StorageDevice.EndShowSelector(asyncResult);
-                IAsyncResult deviceresult = device.BeginOpenContainer(SpaceShip.storagePath, null, null);
+                IAsyncResult containerResult = device.BeginOpenContainer(SpaceShip.storagePath, null, null);
 
-                deviceresult.AsyncWaitHandle.WaitOne();
-                container = device.EndOpenContainer(deviceresult);
-                deviceresult.AsyncWaitHandle.Close();
+                containerResult.AsyncWaitHandle.WaitOne();
+                container = device.EndOpenContainer(containerResult);
+                containerResult.AsyncWaitHandle.Close();
 
                 string path = Path.Combine(container.DisplayName, "Data/SavedGames/MiniGame/StarShipData/");
                 container.CreateDirectory(path);
 
                 Stream stream = container.CreateFile(path + "system_" + pos + ".tea");
-                StreamWriter Writer = new StreamWriter(stream);
-                Writer.WriteLine(menu.seconds_played);
-                Writer.WriteLine(menu.minutes_played);
-                Writer.WriteLine(menu.hours_played);
-                Writer.WriteLine(credits);
-                Writer.WriteLine(selectedShip);
-                string missionnames = "";
-                foreach (m_Mission mi in missions)
+                StreamWriter writer = new StreamWriter(stream);
+                writer.WriteLine(menu.seconds_played);
+                writer.WriteLine(menu.minutes_played);
+                writer.WriteLine(menu.hours_played);
+                writer.WriteLine(credits);
+                writer.WriteLine(selectedShip);
+                string names = "";
+                foreach (m_Mission mission in missions)
                 {
-                    missionnames += mi.name + "#";
+                    names += mission.name + "#";
                 }
-                if (missionnames.Length > 0)
-                    missionnames = missionnames.Remove(missionnames.Length - 1, 1);
-                Writer.WriteLine(missionnames);
-                missionnames = "";
-                foreach (m_Mission mi in missions)
+                if (names.Length > 0)
+                    names = names.Remove(names.Length - 1, 1);
+                writer.WriteLine(names);
+                names = "";
+                foreach (m_Mission mission in missions)
                 {
-                    missionnames += mi.isVr + "#";
+                    names += mission.isVr + "#";
                 }
-                if (missionnames.Length > 0)
-                    missionnames = missionnames.Remove(missionnames.Length - 1, 1);
-                Writer.WriteLine(missionnames);
-                missionnames = "";
-                foreach (m_Ship mi in storeShips)
+                if (names.Length > 0)
+                    names = names.Remove(names.Length - 1, 1);
+                writer.WriteLine(names);
+                names = "";
+                foreach (m_Ship ship in storeShips)
                 {
-                    missionnames += mi.name + "#";
+                    names += ship.name + "#";
                 }
-                if (missionnames.Length > 0)
-                    missionnames = missionnames.Remove(missionnames.Length - 1, 1);
-                Writer.WriteLine(missionnames);
-                missionnames = "";
-                foreach (m_Ship mi in ships)
+                if (names.Length > 0)
+                    names = names.Remove(names.Length - 1, 1);
+                writer.WriteLine(names);
+                names = "";
+                foreach (m_Ship ship in ships)
                 {
-                    missionnames += mi.name + "#";
+                    names += ship.name + "#";
                 }
-                if (missionnames.Length > 0)
-                    missionnames = missionnames.Remove(missionnames.Length - 1, 1);
-                Writer.WriteLine(missionnames);
-                Writer.WriteLine(global::System.Globalization.CultureInfo.InvariantCulture.TextInfo.ToTitleCase(SpaceShip.currentDifficulty.ToString()));
-                Writer.WriteLine(SpaceShip.difficulty);
-                Writer.WriteLine(SpaceShip.screenSize.X);
-                Writer.WriteLine(SpaceShip.screenSize.Y);
-                Writer.WriteLine(SpaceShip.screenSize.Width);
-                Writer.WriteLine(SpaceShip.screenSize.Height);
-                Writer.Close();
+                if (names.Length > 0)
+                    names = names.Remove(names.Length - 1, 1);
+                writer.WriteLine(names);
+                writer.WriteLine(global::System.Globalization.CultureInfo.InvariantCulture.TextInfo.ToTitleCase(SpaceShip.currentDifficulty.ToString()));
+                writer.WriteLine(SpaceShip.difficulty);
+                writer.WriteLine(SpaceShip.screenSize.X);
+                writer.WriteLine(SpaceShip.screenSize.Y);
+                writer.WriteLine(SpaceShip.screenSize.Width);
+                writer.WriteLine(SpaceShip.screenSize.Height);
+                writer.Close();
                 stream.Close();
 
                 container.Dispose();
@@ -118,11 +118,11 @@ namespace SpaceAdventure
             {
                 IAsyncResult asyncResult = StorageDevice.BeginShowSelector(PlayerIndex.One, null, null);
                 StorageDevice device = StorageDevice.EndShowSelector(asyncResult);
-                IAsyncResult deviceresult = device.BeginOpenContainer(SpaceShip.storagePath, null, null);
+                IAsyncResult containerResult = device.BeginOpenContainer(SpaceShip.storagePath, null, null);
 
-                deviceresult.AsyncWaitHandle.WaitOne();
-                container = device.EndOpenContainer(deviceresult);
-                deviceresult.AsyncWaitHandle.Close();
+                containerResult.AsyncWaitHandle.WaitOne();
+                container = device.EndOpenContainer(containerResult);
+                containerResult.AsyncWaitHandle.Close();
 
                 string path = Path.Combine(container.DisplayName, "Data/SavedGames/MiniGame/StarShipData/");
                 container.CreateDirectory(path);
@@ -135,25 +135,25 @@ namespace SpaceAdventure
                 credits = int.Parse(reader.ReadLine(), global::System.Globalization.NumberStyles.Integer);
                 selectedShip = reader.ReadLine();
                 missions = new List<m_Mission>();
-                var filename = reader.ReadLine().Split(new[] { '#' }, StringSplitOptions.RemoveEmptyEntries);
-                foreach (string s in filename)
+                string[] names = reader.ReadLine().Split(new[] { '#' }, StringSplitOptions.RemoveEmptyEntries);
+                foreach (string s in names)
                 {
                     missions.Add(new m_Mission(s));
                 }
-                filename = reader.ReadLine().Split(new[] { '#' }, StringSplitOptions.RemoveEmptyEntries);
-                for (int i = 0; i < filename.Length; i++)
+                names = reader.ReadLine().Split(new[] { '#' }, StringSplitOptions.RemoveEmptyEntries);
+                for (int i = 0; i < names.Length; i++)
                 {
-                    missions[i].isVr = bool.Parse(filename[i]);
+                    missions[i].isVr = bool.Parse(names[i]);
                 }
                 storeShips = new List<m_Ship>();
-                filename = reader.ReadLine().Split(new[] { '#' }, StringSplitOptions.RemoveEmptyEntries);
-                foreach (string s in filename)
+                names = reader.ReadLine().Split(new[] { '#' }, StringSplitOptions.RemoveEmptyEntries);
+                foreach (string s in names)
                 {
                     storeShips.Add(new m_Ship(s));
                 }
                 ships = new List<m_Ship>();
-                filename = reader.ReadLine().Split(new[] { '#' }, StringSplitOptions.RemoveEmptyEntries);
-                foreach (string s in filename)
+                names = reader.ReadLine().Split(new[] { '#' }, StringSplitOptions.RemoveEmptyEntries);
+                foreach (string s in names)
                 {
                     ships.Add(new m_Ship(s));
                 }
@@ -192,11 +192,11 @@ namespace SpaceAdventure
                     saveFiles.Add(new SaveFile());
                     IAsyncResult asyncResult = StorageDevice.BeginShowSelector(PlayerIndex.One, null, null);
                     StorageDevice device = StorageDevice.EndShowSelector(asyncResult);
-                    IAsyncResult deviceresult = device.BeginOpenContainer(SpaceShip.storagePath, null, null);
+                    IAsyncResult containerResult = device.BeginOpenContainer(SpaceShip.storagePath, null, null);
 
-                    deviceresult.AsyncWaitHandle.WaitOne();
-                    container = device.EndOpenContainer(deviceresult);
-                    deviceresult.AsyncWaitHandle.Close();
+                    containerResult.AsyncWaitHandle.WaitOne();
+                    container = device.EndOpenContainer(containerResult);
+                    containerResult.AsyncWaitHandle.Close();
 
                     string path = Path.Combine(container.DisplayName, "Data/SavedGames/MiniGame/StarShipData/");
                     container.CreateDirectory(path);

@@ -80,7 +80,7 @@ namespace SpaceAdventure
             if (currentState == CurrentState.isInHangar)
                 return ship.m_Ships.Count;
             if (currentState == CurrentState.isInStore)
-                return ship.storem_Ships.Count;
+                return ship.storeShips.Count;
             if (currentState == CurrentState.isInMail)
                 return ship.mails.Count;
             return options.Length;
@@ -107,7 +107,7 @@ namespace SpaceAdventure
                     ship.system.selectedShip = ship.m_Ships[line].name;
                 if (currentState == CurrentState.isInStore)
                 {
-                    m_Ship sold = ship.storem_Ships[line];
+                    m_Ship sold = ship.storeShips[line];
                     if (!ship.m_Ships.Exists(s => s.name == sold.name) && ship.system.credits >= sold.price)
                     {
                         ship.system.credits -= sold.price;
@@ -150,7 +150,7 @@ namespace SpaceAdventure
                 foreach (m_Ship s in ship.m_Ships)
                     DrawLine(batch, font, line++, s.name + (s.name == ship.system.selectedShip ? " (selected)" : ""));
             if (currentState == CurrentState.isInStore)
-                foreach (m_Ship s in ship.storem_Ships)
+                foreach (m_Ship s in ship.storeShips)
                     DrawLine(batch, font, line++, s.name + (ship.m_Ships.Exists(h => h.name == s.name) ? " (owned)" : " (" + s.price + " credits)"));
             if (currentState == CurrentState.isInMail)
             {

@@ -621,7 +621,7 @@ namespace TEA
 							player_handler.Save(players, side_players, (int)pos[0].Y, deviceManager, ref container);
 							achievementHandler.Save(deviceManager, ref container, achievements);
 							files[(int)pos[0].Y].Save((int)pos[0].Y, deviceManager, this, players, ref container);
-							system.Save((int)pos[0].Y, ref container, deviceManager, miniGameSpaceShip.menu, miniGameSpaceShip.missions, miniGameSpaceShip.m_Ships, miniGameSpaceShip.mails, miniGameSpaceShip.storem_Ships);
+							system.Save((int)pos[0].Y, ref container, deviceManager, miniGameSpaceShip.menu, miniGameSpaceShip.missions, miniGameSpaceShip.m_Ships, miniGameSpaceShip.mails, miniGameSpaceShip.storeShips);
 
 							//Apply updated Save Files
 							LoadSaveFiles(files, players, device, deviceManager, ref container);

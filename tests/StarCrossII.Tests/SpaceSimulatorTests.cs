@@ -83,8 +83,8 @@ namespace StarCrossII.Tests
             system.credits = 250;
             SpaceShip.currentDifficulty = SpaceShip.Difficulty.pilot;
             // every ship of the store bought
-            List<m_Ship> store = new List<m_Ship>(ship.storem_Ships);
-            ship.storem_Ships.Clear();
+            List<m_Ship> store = new List<m_Ship>(ship.storeShips);
+            ship.storeShips.Clear();
             game.Explore("CenturyStation_GeneralStore", new Vector3(160, 0, 112));
             game.SaveToTheFirstSlot();
 
@@ -98,8 +98,8 @@ namespace StarCrossII.Tests
             game.RunUntil(() => game.currentState == Main.CurrentState.Explore);
 
             Assert.True(ship.missions[0].isVr);
-            Assert.Empty(ship.storem_Ships);
-            ship.storem_Ships.AddRange(store);
+            Assert.Empty(ship.storeShips);
+            ship.storeShips.AddRange(store);
             Assert.Equal(new[] { "Zip Stream", "Star Lancer" }, ship.m_Ships.ConvertAll(s => s.name));
             Assert.Equal(SpaceShip.Difficulty.pilot, SpaceShip.currentDifficulty);
             Assert.Equal(250, system.credits);
