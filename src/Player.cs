@@ -804,7 +804,7 @@ namespace StarCrossII
                     this.s_defense = (int)((float)this.s_defense * 1.025f);
                     this.level_up = true;
                 }
-                this.needed_experience += (int)((float)((float)this.base_experience * ((float)this.level - 1)) * 1.25f);
+                this.needed_experience += (int)((float)this.base_experience * (this.level - 1) * 1.25f);
             }
 
             if (this.name == "Royce Kiegan")

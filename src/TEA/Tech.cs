@@ -154,7 +154,7 @@ namespace TEA
                             players[target_slot].hp += damage;
 						}
 						
-						if (players[target_slot].hp > players[target_slot].max_hp + ((float)(players[target_slot].max_hp)) * players[target_slot].supportHp)
+						if (players[target_slot].hp > players[target_slot].max_hp + players[target_slot].max_hp * players[target_slot].supportHp)
 						{
 							players[target_slot].hp = players[target_slot].max_hp + (int)(players[target_slot].max_hp * players[target_slot].supportHp);
 						}
@@ -289,7 +289,7 @@ namespace TEA
                             damage = RandomizeDamage(damage);
                             players[target_slot].hp += damage;
 						}
-						if (players[target_slot].hp > players[target_slot].max_hp + ((float)(players[target_slot].max_hp)) * players[target_slot].supportHp)
+						if (players[target_slot].hp > players[target_slot].max_hp + players[target_slot].max_hp * players[target_slot].supportHp)
 						{
 							players[target_slot].hp = players[target_slot].max_hp + (int)(players[target_slot].max_hp * players[target_slot].supportHp);
 						}
