@@ -129,7 +129,7 @@ namespace TEA
         public string old_music;
         public int musicType;
 
-        public string currentData = "";
+        public string message = "";
 
         public bool comboButtonPressed;
 
@@ -347,7 +347,7 @@ namespace TEA
                 charge = 100;
                 comboPhase = 0;
                 soundTimer = 0;
-                currentData = "";
+                message = "";
 
                 GamePad.SetVibration(pIndex, 0, 0);
             }
@@ -1619,7 +1619,7 @@ namespace TEA
                         sound.PlaySfx(enemies[active_turn_slot].attack_sound);
                         
                         fight_scene_timer = 1000;
-                        currentData = enemies[active_turn_slot].name + " attacks " + players[(int)pos[0].Y].name;
+                        message = enemies[active_turn_slot].name + " attacks " + players[(int)pos[0].Y].name;
                     }
                     else
                     {
@@ -1700,7 +1700,7 @@ namespace TEA
                                     skill.is_in_use = true;
                                     fight_scene_timer = skill.scene_time;
                                     foundMove = true;
-                                    currentData = enemies[active_turn_slot].name + " uses " + skill.name + " on " + players[(int)pos[0].Y].name;
+                                    message = enemies[active_turn_slot].name + " uses " + skill.name + " on " + players[(int)pos[0].Y].name;
                                 }
 
                                 if (skill.name == enemies[active_turn_slot].moves[whichMove] && skill.usage == 1)
@@ -1763,7 +1763,7 @@ namespace TEA
                                     skill.is_in_use = true;
                                     fight_scene_timer = skill.scene_time;
                                     foundMove = true;
-                                    currentData = enemies[active_turn_slot].name + " uses " + skill.name + " on " + enemies[(int)pos[0].Y].name;
+                                    message = enemies[active_turn_slot].name + " uses " + skill.name + " on " + enemies[(int)pos[0].Y].name;
                                 }
                             }
                         }
@@ -2377,10 +2377,10 @@ namespace TEA
                     }
                 }
             }
-            if (currentData != "")
+            if (message != "")
             {
                 batch.Draw(win_tex, new Rectangle(50, 50, 600, 64), Color.White);
-                font.Draw(batch, font.medium, currentData, new Vector2(82, 74), font.color);
+                font.Draw(batch, font.medium, message, new Vector2(82, 74), font.color);
             }
             foreach (var c in counters)
             {
